@@ -18,7 +18,7 @@ namespace ConexaoMysql
                 .Replace("[host]", host)
                 .Replace("[cport]", cporta));
             this.CapsLock = false;
-            this.Construtor = new ConstrutorSQL(TipoDatabase.MYSQL);
+            this.Construtor = new ConstrutorSQL(TipoDatabase.MySQL);
         }
         public override DataTable Query(string comando)
         {

@@ -1,0 +1,27 @@
+#!/usr/bin/env bash
+# Prepara esta máquina para os testes e exemplos: instala os pacotes do Debian e
+# inicia os serviços locais (MariaDB, ...). Pode ser executado mais de uma vez.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+
+PACOTES="mono-complete xvfb xauth libgdiplus mariadb-server python3-aiosmtpd ca-certificates-mono openssl"
+faltam=""
+for p in $PACOTES; do dpkg -s "$p" >/dev/null 2>&1 || faltam="$faltam $p"; done
+if [ -n "$faltam" ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $faltam >/dev/null
+fi
+
+# MariaDB: banco e usuário dos testes e do exemplo (os mesmos valores que os testes leem
+# de MYSQL_HOST, MYSQL_PORTA, MYSQL_USUARIO, MYSQL_SENHA e MYSQL_BANCO).
+: "${MYSQL_USUARIO:=seltara}" "${MYSQL_SENHA:=seltara}" "${MYSQL_BANCO:=seltara_teste}"
+if ! mysqladmin ping >/dev/null 2>&1; then
+  (service mariadb start || service mysql start) >/dev/null
+fi
+mysql -u root <<SQL
+CREATE DATABASE IF NOT EXISTS \`$MYSQL_BANCO\`;
+CREATE USER IF NOT EXISTS '$MYSQL_USUARIO'@'localhost' IDENTIFIED BY '$MYSQL_SENHA';
+CREATE USER IF NOT EXISTS '$MYSQL_USUARIO'@'127.0.0.1' IDENTIFIED BY '$MYSQL_SENHA';
+GRANT ALL ON \`$MYSQL_BANCO\`.* TO '$MYSQL_USUARIO'@'localhost';
+GRANT ALL ON \`$MYSQL_BANCO\`.* TO '$MYSQL_USUARIO'@'127.0.0.1';
+SQL
