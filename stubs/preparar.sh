@@ -25,3 +25,6 @@ CREATE USER IF NOT EXISTS '$MYSQL_USUARIO'@'127.0.0.1' IDENTIFIED BY '$MYSQL_SEN
 GRANT ALL ON \`$MYSQL_BANCO\`.* TO '$MYSQL_USUARIO'@'localhost';
 GRANT ALL ON \`$MYSQL_BANCO\`.* TO '$MYSQL_USUARIO'@'127.0.0.1';
 SQL
+
+# AC de teste, certificado de servidor do ServicosGoverno e e-CNPJ de teste.
+bash stubs/certificados.sh

@@ -1,0 +1,43 @@
+#!/usr/bin/env bash
+# Substituto: a AC de teste, o certificado de servidor do stubs/ServicosGoverno (os endereços do
+# governo que o código usa) e um e-CNPJ de teste. Nada disso vale fora desta máquina.
+# Grava em stubs/gerados/ (fora do git), confia na AC (update-ca-certificates, que o Mono
+# sincroniza) e põe o e-CNPJ no repositório MY do usuário no Mono. Só refaz o que falta.
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p gerados && cd gerados
+SENHA=seltara
+# O Mono só lê PFX no formato antigo.
+PFX="-certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -passout pass:$SENHA"
+
+if [ ! -f ca.crt ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -keyout ca.key -out ca.crt \
+    -subj "/C=BR/O=Teste/CN=AC de Teste ServicosGoverno" \
+    -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
+  rm -f servidor.pfx ecnpj.pfx
+fi
+
+emitir() { # nome, assunto, extensões
+  openssl req -newkey rsa:2048 -nodes -keyout "$1.key" -out "$1.csr" -subj "$2" 2>/dev/null
+  printf '%b' "$3" > "$1.ext"
+  openssl x509 -req -in "$1.csr" -CA ca.crt -CAkey ca.key -CAcreateserial -sha256 -days 825 \
+    -extfile "$1.ext" -out "$1.crt" 2>/dev/null
+  openssl pkcs12 -export -inkey "$1.key" -in "$1.crt" -certfile ca.crt -out "$1.pfx" $PFX
+  rm -f "$1.csr" "$1.ext"
+}
+
+if [ ! -f servidor.pfx ]; then
+  emitir servidor "/C=BR/O=Teste/CN=ServicosGoverno" "basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\nsubjectAltName=DNS:localhost,IP:127.0.0.1,DNS:*.gov.br,DNS:*.esocial.gov.br,DNS:*.receita.fazenda.gov.br,DNS:*.receita.economia.gov.br,DNS:*.curitiba.pr.gov.br,DNS:*.maringa.pr.gov.br,DNS:*.londrina.pr.gov.br,DNS:*.acesso.gov.br,DNS:*.sso.acesso.gov.br\n"
+fi
+if [ ! -f ecnpj.pfx ]; then
+  emitir ecnpj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA DE TESTE LTDA:11222333000181" "basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n"
+fi
+
+if [ "$(id -u)" = 0 ] && ! cmp -s ca.crt /usr/local/share/ca-certificates/servicosgoverno.crt; then
+  cp ca.crt /usr/local/share/ca-certificates/servicosgoverno.crt
+  update-ca-certificates >/dev/null 2>&1
+fi
+if ! certmgr -list -c My 2>/dev/null | grep "11222333000181" >/dev/null; then
+  certmgr -importKey -c -p "$SENHA" My ecnpj.pfx >/dev/null
+  certmgr -add -c My ecnpj.crt >/dev/null
+fi
