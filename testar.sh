@@ -5,4 +5,5 @@ cd "$(dirname "$0")"
 bash stubs/preparar.sh
 export MONO_IOMAP=all
 dotnet build Program.sln -nologo -v q
+bash stubs/ServicosGoverno/iniciar.sh
 xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo

@@ -26,8 +26,11 @@ emitir() { # nome, assunto, extensões
   rm -f "$1.csr" "$1.ext"
 }
 
-if [ ! -f servidor.pfx ]; then
-  emitir servidor "/C=BR/O=Teste/CN=ServicosGoverno" "basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\nsubjectAltName=DNS:localhost,IP:127.0.0.1,DNS:*.gov.br,DNS:*.esocial.gov.br,DNS:*.receita.fazenda.gov.br,DNS:*.receita.economia.gov.br,DNS:*.curitiba.pr.gov.br,DNS:*.maringa.pr.gov.br,DNS:*.londrina.pr.gov.br,DNS:*.acesso.gov.br,DNS:*.sso.acesso.gov.br\n"
+# Os endereços do governo que o código usa; o certificado é refeito quando a lista muda.
+NOMES="DNS:localhost,IP:127.0.0.1,DNS:*.gov.br,DNS:*.esocial.gov.br,DNS:*.producaorestrita.esocial.gov.br,DNS:*.envio.esocial.gov.br,DNS:*.consulta.esocial.gov.br,DNS:*.download.esocial.gov.br,DNS:*.receita.fazenda.gov.br,DNS:*.receita.economia.gov.br,DNS:*.curitiba.pr.gov.br,DNS:*.maringa.pr.gov.br,DNS:*.londrina.pr.gov.br,DNS:*.acesso.gov.br,DNS:*.sso.acesso.gov.br"
+if [ ! -f servidor.pfx ] || [ "$(cat servidor.nomes 2>/dev/null)" != "$NOMES" ]; then
+  emitir servidor "/C=BR/O=Teste/CN=ServicosGoverno" "basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\nsubjectAltName=$NOMES\n"
+  echo "$NOMES" > servidor.nomes
 fi
 if [ ! -f ecnpj.pfx ]; then
   emitir ecnpj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA DE TESTE LTDA:11222333000181" "basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n"
