@@ -9,6 +9,7 @@ namespace Exemplos
         static readonly Dictionary<string, Func<string[], int>> exemplos = new Dictionary<string, Func<string[], int>>
         {
             { "mysql", ExemploMysql.Executar },
+            { "email", ExemploEmail.Executar },
         };
 
         public static int Main(string[] args)

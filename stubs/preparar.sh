@@ -26,5 +26,14 @@ GRANT ALL ON \`$MYSQL_BANCO\`.* TO '$MYSQL_USUARIO'@'localhost';
 GRANT ALL ON \`$MYSQL_BANCO\`.* TO '$MYSQL_USUARIO'@'127.0.0.1';
 SQL
 
+# Servidor SMTP de teste (aiosmtpd; stubs/smtp/servidor_smtp.py) em 127.0.0.1:$SMTP_PORTA, se ainda não
+# escuta; guarda cada mensagem recebida em stubs/gerados/correio/ (ou $SMTP_PASTA).
+: "${SMTP_PORTA:=2525}"
+if ! (exec 3<>/dev/tcp/127.0.0.1/$SMTP_PORTA) 2>/dev/null; then
+  mkdir -p stubs/gerados
+  nohup /usr/bin/python3 stubs/smtp/servidor_smtp.py "$SMTP_PORTA" > stubs/gerados/smtp.log 2>&1 &
+  for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$SMTP_PORTA) 2>/dev/null && break; sleep 0.2; done
+fi
+
 # AC de teste, certificado de servidor do ServicosGoverno e e-CNPJ de teste.
 bash stubs/certificados.sh

@@ -114,9 +114,8 @@ namespace EmailDll.controller
             clienteSMTP.Port = Convert.ToInt32(email.porta);
             clienteSMTP.EnableSsl = email.ssl;
             clienteSMTP.DeliveryMethod = SmtpDeliveryMethod.Network;
-            // UseDefaultCredentials must be set before Credentials, because setting it to true
-            // afterwards would replace the explicit credential assigned on the next line.
-            clienteSMTP.UseDefaultCredentials =true;
+            // false: the explicit credential on the next line is the one used (Mono throws on true).
+            clienteSMTP.UseDefaultCredentials =false;
             // When smtp_login is null the sender address doubles as the login name; an empty
             // string is not null and would be sent as the login.
             clienteSMTP.Credentials = new NetworkCredential((email.smtp_login!=null ? email.smtp_login : email.usuario), email.senha);
