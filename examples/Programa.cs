@@ -9,7 +9,10 @@ namespace Exemplos
         static readonly Dictionary<string, Func<string[], int>> exemplos = new Dictionary<string, Func<string[], int>>
         {
             { "mysql", ExemploMysql.Executar },
+            { "certificado", ExemploCertificado.Executar },
             { "email", ExemploEmail.Executar },
+            { "nfse", ExemploNfse.Executar },
+            { "esocial", ExemploEsocial.Executar },
         };
 
         public static int Main(string[] args)

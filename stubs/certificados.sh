@@ -14,7 +14,7 @@ if [ ! -f ca.crt ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -keyout ca.key -out ca.crt \
     -subj "/C=BR/O=Teste/CN=AC de Teste ServicosGoverno" \
     -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
-  rm -f servidor.pfx ecnpj.pfx
+  rm -f servidor.pfx ecnpj.pfx vencido.pfx
 fi
 
 emitir() { # nome, assunto, extensões
@@ -35,6 +35,16 @@ fi
 if [ ! -f ecnpj.pfx ]; then
   emitir ecnpj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA DE TESTE LTDA:11222333000181" "basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n"
 fi
+# Um e-CNPJ vencido em 2021 (fora do repositório MY: o teste que precisa dele o põe e tira).
+if [ ! -f vencido.pfx ]; then
+  openssl req -newkey rsa:2048 -nodes -keyout vencido.key -out vencido.csr -subj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA VENCIDA LTDA:44555666000172" 2>/dev/null
+  printf '[ca]\ndefault_ca=ac\n[ac]\ndatabase=vencido.idx\nnew_certs_dir=vencido.d\ndefault_md=sha256\npolicy=p\nrand_serial=yes\n[p]\ncommonName=supplied\n[ext]\nbasicConstraints=CA:FALSE\nkeyUsage=digitalSignature,nonRepudiation,keyEncipherment\n' > vencido.cnf
+  : > vencido.idx; mkdir -p vencido.d
+  openssl ca -batch -config vencido.cnf -extensions ext -cert ca.crt -keyfile ca.key -in vencido.csr -out vencido.crt \
+    -startdate 20200101000000Z -enddate 20210101000000Z -preserveDN -notext 2>/dev/null
+  openssl pkcs12 -export -inkey vencido.key -in vencido.crt -certfile ca.crt -out vencido.pfx $PFX
+  rm -rf vencido.csr vencido.cnf vencido.idx* vencido.d
+fi
 
 if [ "$(id -u)" = 0 ] && ! cmp -s ca.crt /usr/local/share/ca-certificates/servicosgoverno.crt; then
   cp ca.crt /usr/local/share/ca-certificates/servicosgoverno.crt
@@ -44,3 +54,6 @@ if ! certmgr -list -c My 2>/dev/null | grep "11222333000181" >/dev/null; then
   certmgr -importKey -c -p "$SENHA" My ecnpj.pfx >/dev/null
   certmgr -add -c My ecnpj.crt >/dev/null
 fi
+# O código abre o repositório "MY"; no Mono é a pasta My, e aqui maiúsculas contam.
+MONOCERTS="${XDG_CONFIG_HOME:-$HOME/.config}/.mono/certs"
+[ -e "$MONOCERTS/MY" ] || ln -s My "$MONOCERTS/MY"

@@ -1,3 +1,4 @@
+using NFe.Certificado35;
 using Seltara_certificado;
 using Peltedor.br.gov.esocial.webservices;
 using Peltedor.br.gov.esocial.webservices.consulta;
@@ -928,6 +929,7 @@ namespace Peltedor
                 string cdResult = ((XmlElement)ndRetOperacao).GetElementsByTagName("cdResposta")[0].InnerText;
                 vStrXmlRetorno = ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml";
                 Funcoes.resposta_xml(cdResult, ccaminho + @"\" + "esocial", vStrXmlRetorno, DateTime.Now, response);
+                vStrXmlRetorno = ccaminho + @"\" + "esocial" + (cdResult != "0" ? @"\temporario\" : @"\backup\" + Funcoes.AnoMesSalvo(DateTime.Now) + @"\") + vNomeArq + "-ret.xml";
             }
             else
             {

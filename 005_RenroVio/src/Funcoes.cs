@@ -163,10 +163,10 @@ namespace RenroVio
 
         public class Proxy
         {
-            public static System.Net.IWebProxy DefinirProxy(string servidor, string usuario, string senha, int porta)
+            public static System.Net.WebProxy DefinirProxy(string servidor, string usuario, string senha, int porta)
             {
                 System.Net.NetworkCredential nc;
-                System.Net.IWebProxy wp;
+                System.Net.WebProxy wp;
 
                 nc = new System.Net.NetworkCredential(usuario, senha);
 

@@ -514,7 +514,7 @@ namespace RenroVio {
             }
             else
             {
-                XmlNodeList ChvNFe = xmlRps.GetElementsByTagName("IdentificacaoNfse");
+                XmlNodeList ChvNFe = xmlRps.GetElementsByTagName("InfNfse");
                 foreach (XmlNode node in ChvNFe)
                 {
                     XmlElement a = (XmlElement)node;

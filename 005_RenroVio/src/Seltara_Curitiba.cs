@@ -370,7 +370,7 @@ namespace RenroVio
                 DateTime dtdatahoracan = DateTime.Now;
                 int nnumero = 0;
 
-                resp = wsc.RecepcionarXml("CancelarNfse", sArqXMLConteudo);
+                resp = wsc.RecepcionarXml("CancelarNfse", assinatura.XMLStringAssinado);
 
                 string carqxmlenvio = Funcoes.ExtrairNomeArq(carqxml, ".xml");
                 oSW = File.CreateText(ccaminho + "\\temporario\\" + carqxmlenvio + ".xml");

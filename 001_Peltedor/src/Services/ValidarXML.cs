@@ -113,7 +113,7 @@ namespace Peltedor.Services
                                 // never tried.
                                 if (reader.NodeType == XmlNodeType.Element)
                                 {
-                                    SchemaXML.InfSchema infschema = null;
+                                    InfSchema infschema = null;
                                     try
                                     {
                                         string padrasch = reader.Name;
@@ -298,6 +298,7 @@ namespace Peltedor.Services
                 InfSchemas.Add("eSocial-evtIrrfBenef", new InfSchema { Tag = "evtIrrfBenef", ID = InfSchemas.Count + 1, ArquivoXSD = "evtIrrfBenef.xsd", Descricao = "S5002 - Imposto de Renda Retido na Fonte", TagAssinatura = "evtIrrfBenef", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 InfSchemas.Add("eSocial-evtCS", new InfSchema { Tag = "evtCS", ID = InfSchemas.Count + 1, ArquivoXSD = "evtCS.xsd", Descricao = "S5011 -  Informações das contribuições sociais consolidadas por contribuinte", TagAssinatura = "evtCS", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 InfSchemas.Add("eSocial-evtIrrf", new InfSchema { Tag = "evtIrrf", ID = InfSchemas.Count + 1, ArquivoXSD = "evtIrrf.xsd", Descricao = "S5012 - Informações do IRRF consolidadas por contribuinte", TagAssinatura = "evtIrrf", TagAtributoId = "Id", TargetNameSpace = string.Empty });
+                MaxID = InfSchemas.Count;
             }
 
 
@@ -331,6 +332,7 @@ namespace Peltedor.Services
                 // The lot envelope has empty signature and Id tags, unlike the single events
                 // above.
                 InfSchemas.Add("Reinf-loteEventos", new InfSchema { Tag = "loteEventos", ID = InfSchemas.Count + 1, ArquivoXSD = "envioLoteEventos-v1_05_01.xsd", Descricao = "EFDReinf - XML de Envio de Lote de Eventos", TagAssinatura = "", TagAtributoId = "", TargetNameSpace = "" });
+                MaxID = InfSchemas.Count;
             }
         }
 
