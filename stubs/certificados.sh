@@ -50,7 +50,14 @@ if [ "$(id -u)" = 0 ] && ! cmp -s ca.crt /usr/local/share/ca-certificates/servic
   cp ca.crt /usr/local/share/ca-certificates/servicosgoverno.crt
   update-ca-certificates >/dev/null 2>&1
 fi
-if ! certmgr -list -c My 2>/dev/null | grep "11222333000181" >/dev/null; then
+# O repositório fica só com o e-CNPJ de agora (um de uma execução anterior sai).
+# (o certmgr mostra o número de série com os bytes na ordem inversa)
+SERIE=$(openssl x509 -in ecnpj.crt -noout -serial | cut -d= -f2 | fold -w2 | tac | tr -d '\n')
+LISTA=$(certmgr -list -c My 2>/dev/null || true)
+if ! echo "$LISTA" | grep -i "Serial Number: *$SERIE" >/dev/null; then
+  for hash in $(echo "$LISTA" | grep -A4 "11222333000181" | sed -n 's/.*Unique Hash: *//p'); do
+    certmgr -del -c My "$hash" >/dev/null || true
+  done
   certmgr -importKey -c -p "$SENHA" My ecnpj.pfx >/dev/null
   certmgr -add -c My ecnpj.crt >/dev/null
 fi
