@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
-PACOTES="mono-complete xvfb xauth libgdiplus mariadb-server python3-aiosmtpd ca-certificates-mono openssl xdotool"
+PACOTES="mono-complete xvfb xauth libgdiplus mariadb-server python3-aiosmtpd ca-certificates-mono openssl xdotool chromium chromium-driver libnss3-tools"
 faltam=""
 for p in $PACOTES; do dpkg -s "$p" >/dev/null 2>&1 || faltam="$faltam $p"; done
 if [ -n "$faltam" ]; then
