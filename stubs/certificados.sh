@@ -10,9 +10,11 @@ SENHA=seltara
 # O Mono só lê PFX no formato antigo.
 PFX="-certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -passout pass:$SENHA"
 
+# O nome da AC muda a cada geração: o Mono guarda as ACs confiadas pelo hash do nome e não
+# trocaria uma AC antiga pela nova de mesmo nome.
 if [ ! -f ca.crt ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -keyout ca.key -out ca.crt \
-    -subj "/C=BR/O=Teste/CN=AC de Teste ServicosGoverno" \
+    -subj "/C=BR/O=Teste/CN=AC de Teste ServicosGoverno $(date +%Y%m%d%H%M%S)" \
     -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
   rm -f servidor.pfx ecnpj.pfx vencido.pfx
 fi

@@ -56,4 +56,5 @@ done
 
 NSS="sql:$PASTA/perfil/.pki/nssdb"
 [ -f "$PASTA/perfil/.pki/nssdb/cert9.db" ] || certutil -N -d "$NSS" --empty-password
+certutil -D -d "$NSS" -n "AC de Teste ServicosGoverno" 2>/dev/null || true
 certutil -A -d "$NSS" -n "AC de Teste ServicosGoverno" -t "C,," -i "$STUBS/gerados/ca.crt"
