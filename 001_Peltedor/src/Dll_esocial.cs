@@ -40,15 +40,16 @@ namespace Peltedor
             oBuilder.UserID = "UserName";
             oBuilder.Password = "UserPassword";
 
-            SqlConnection oConnection = new SqlConnection(oBuilder.ConnectionString);
-            oConnection.Open();
-            if (oConnection.State == System.Data.ConnectionState.Open)
+            using (SqlConnection oConnection = new SqlConnection(oBuilder.ConnectionString))
             {
-                return 0;
+                oConnection.Open();
+                if (oConnection.State == System.Data.ConnectionState.Open)
+                {
+                    return 0;
+                }
+                else
+                    return 0;
             }
-            else
-                return 0;
-
         }
         /// <summary>
         /// Exceptions are shown in a message box and then rethrown, so the caller still receives
@@ -734,6 +735,7 @@ namespace Peltedor
                 SW_2.Close();
 
                 ValidarXML ValidaXml = new ValidarXML(FilePath, tag_assina);
+                ValidaXml.Validar(FilePath);
                 if (ValidaXml.Retorno > 0)
                 {
                     Funcoes.Move(FilePath, ccaminho + @"\esocial\temporario\" + vNomeArq + ".xml");
@@ -858,6 +860,14 @@ namespace Peltedor
                         vStrXmlRetorno = ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml";
                     }
                 }
+            }
+            else
+            {
+                StreamWriter SW_2;
+                SW_2 = File.CreateText(ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml");
+                SW_2.Write("Assinatura: " + retAss.ToString());
+                SW_2.Close();
+                vStrXmlRetorno = ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml";
             }
 
             oServicoEnviarLoteEventos.Dispose();

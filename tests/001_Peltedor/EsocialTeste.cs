@@ -134,13 +134,18 @@ namespace Testes.Peltedor
             Assert.Equal("501", Campo(retorno, "cdResposta"));
         }
 
-        /// <summary>Evento fora do schema, ou sem o schema na pasta esocial\schemas: o -ret.xml traz o texto do validador e nada é enviado.</summary>
+        /// <summary>
+        /// Evento fora do schema (também dentro de outra raiz), ou sem o schema na pasta esocial\schemas:
+        /// o -ret.xml traz o texto do validador e nada é enviado.
+        /// </summary>
         [Theory]
-        [InlineData("evtInfoEmpregador", "janeiro/2024", "iniValid")]
-        [InlineData("evtTabEstab", "2024-01", "evtTabEstab.xsd")]
-        public void EventoQueNaoPassaNoSchema(string evento, string iniValid, string erro)
+        [InlineData("evtInfoEmpregador", "janeiro/2024", "iniValid", "")]
+        [InlineData("evtInfoEmpregador", "janeiro/2024", "iniValid", "lote")]
+        [InlineData("evtTabEstab", "2024-01", "evtTabEstab.xsd", "")]
+        public void EventoQueNaoPassaNoSchema(string evento, string iniValid, string erro, string raiz)
         {
             string xml = S1000(NovoId("11222333"), iniValid).Replace("evtInfoEmpregador", evento);
+            if (raiz != "") xml = "<" + raiz + ">" + xml + "</" + raiz + ">";
             string retorno = Hospedeiro("EnvLote", "2", Gravar(ccaminho, "evento", xml), ccaminho, CNPJ, "1", "1", "11222333", "1", CNPJ, evento, Pfx, "seltara");
             Assert.Equal(Devolvido(ccaminho, "retorno", "evento-ret.xml"), retorno);
             Assert.Contains(erro, File.ReadAllText(retorno));

@@ -15,10 +15,10 @@ namespace Testes.Peltedor
         readonly string nrInsc = "9" + (Guid.NewGuid().GetHashCode() & 0xFFFFFF).ToString("D7").Substring(0, 7);
         string Cnpj { get { return nrInsc + "000191"; } }
 
-        string Fechamento(string nome)
+        string Fechamento(string nome, string perApur = "2024-01")
         {
             return Gravar(ccaminho, nome, "<Reinf xmlns=\"http://www.reinf.esocial.gov.br/schemas/evtFechamento/v1_05_01\"><evtFechaEvPer id=\"" + NovoId(nrInsc)
-                + "\"><ideEvento><perApur>2024-01</perApur><tpAmb>2</tpAmb><procEmi>1</procEmi><verProc>1.0</verProc></ideEvento><ideContri><tpInsc>1</tpInsc><nrInsc>"
+                + "\"><ideEvento><perApur>" + perApur + "</perApur><tpAmb>2</tpAmb><procEmi>1</procEmi><verProc>1.0</verProc></ideEvento><ideContri><tpInsc>1</tpInsc><nrInsc>"
                 + nrInsc + "</nrInsc></ideContri><infoFech><evtServTm>N</evtServTm><evtServPr>N</evtServPr><evtAssDespRec>N</evtAssDespRec><evtAssDespRep>N</evtAssDespRep>"
                 + "<evtComProd>N</evtComProd><evtCPRB>N</evtCPRB><evtPgtos>N</evtPgtos></infoFech></evtFechaEvPer></Reinf>");
         }
@@ -26,14 +26,14 @@ namespace Testes.Peltedor
         [Fact]
         public void FecharPeriodoEConsultarFechamento()
         {
-            string retorno = dll.EnvLotereinf(2, Fechamento("r2099"), ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
+            string retorno = Hospedeiro("EnvLotereinf", "2", Fechamento("r2099"), ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
             Assert.Equal(Devolvido(ccaminho, "retorno", "r2099-envLote-ret.xml"), retorno);
             Assert.Equal("0", Campo(retorno, "cdRetorno"));
             Assert.True(File.Exists(Devolvido(ccaminho, Backup, "r2099-envLote.xml")));
             string protocolo = Campo(retorno, "nrProtEntr");
 
             // O mesmo período outra vez: recusado, o lote fica em temporario.
-            retorno = dll.EnvLotereinf(2, Fechamento("repetido"), ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
+            retorno = Hospedeiro("EnvLotereinf", "2", Fechamento("repetido"), ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
             Assert.Equal("1", Campo(retorno, "cdRetorno"));
             Assert.True(File.Exists(Devolvido(ccaminho, "temporario", "repetido-envLote.xml")));
 
@@ -45,6 +45,25 @@ namespace Testes.Peltedor
                 Assert.Equal(Devolvido(ccaminho, caso[1], "fechamento-ret.xml"), retorno);
                 Assert.Equal(caso[2], Campo(retorno, "cdStatus"));
             }
+        }
+
+        /// <summary>Evento fora do schema: o texto do validador no -ret.xml; sem o envelope Reinf a assinatura falha. Nada é enviado.</summary>
+        [Fact]
+        public void EventoQueNaoPassaNoSchemaOuNaAssinatura()
+        {
+            string retorno = Hospedeiro("EnvLotereinf", "2", Fechamento("invalido", "janeiro/2024"), ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
+            Assert.Equal(Devolvido(ccaminho, "retorno", "invalido-ret.xml"), retorno);
+            Assert.Contains("perApur", File.ReadAllText(retorno));
+            // O R-2055 tem o seu schema (que não vem com o 001), não o dos totalizadores.
+            string r2055 = Gravar(ccaminho, "r2055", "<Reinf xmlns=\"http://www.reinf.esocial.gov.br/schemas/evtAqProd/v1_05_01\"><evtAqProd id=\"" + NovoId(nrInsc) + "\"/></Reinf>");
+            retorno = Hospedeiro("EnvLotereinf", "2", r2055, ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtAqProd", Pfx, "seltara");
+            Assert.Contains("evtAquisicaoProdRural-v1_05_01.xsd", File.ReadAllText(retorno));
+
+            string evento = Gravar(ccaminho, "semenvelope", File.ReadAllText(Fechamento("r2099")).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "").Replace("<Reinf xmlns=\"http://www.reinf.esocial.gov.br/schemas/evtFechamento/v1_05_01\">", "").Replace("</Reinf>", ""));
+            retorno = dll.EnvLotereinf(2, evento, ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
+            Assert.Equal(Devolvido(ccaminho, "retorno", "semenvelope-ret.xml"), retorno);
+            Assert.Equal("Assinatura: 1", File.ReadAllText(retorno));
+            Assert.Empty(Directory.GetFiles(Path.Combine(ccaminho, "esocial", "envio")));
         }
 
         [Fact]

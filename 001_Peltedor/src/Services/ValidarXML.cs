@@ -106,11 +106,11 @@ namespace Peltedor.Services
                             // A null resolver stops the identifying reader from fetching external
                             // DTDs or entities while it only looks for element names.
                             reader.XmlResolver = null;
+                            Exception erroIdentificacao = null;
                             while (reader.Read())
                             {
                                 // The first element read is the root. If its name has no table
-                                // entry, the exception ends the whole scan, so deeper elements are
-                                // never tried.
+                                // entry, the scan goes on to the deeper elements.
                                 if (reader.NodeType == XmlNodeType.Element)
                                 {
                                     InfSchema infschema = null;
@@ -121,16 +121,17 @@ namespace Peltedor.Services
                                         // tag_assina, so the root evtRemun with tag_assina
                                         // "eSocial" looks up "eSocial-evtRemun". The prefix must
                                         // match whichever list was loaded last. A name not in the
-                                        // table makes the indexer throw, and the catch below turns
-                                        // that into code 102.
+                                        // table makes the indexer throw; the catch below keeps the
+                                        // message and goes on to the next element.
                                         infschema = SchemaXML.InfSchemas[padrasch + "-" + tag_assina];                                        
                                     }
                                     catch (Exception e)
                                     {
-                                        // The original exception text is appended. This message
-                                        // then becomes cRetornoTipoArq with code 102 through the
-                                        // catch that follows.
-                                        throw new Exception("Não foi possível identificar o tipo do XML para ser validado, ou seja, o sistema não sabe se é um XML de Lote, consulta, etc. Por favor verifique se não existe algum erro de estrutura do XML que impede sua identificação. " + e.ToString());
+                                        // The original exception text is appended. If no element
+                                        // is found, this message becomes cRetornoTipoArq with code
+                                        // 102 through the catch that follows.
+                                        erroIdentificacao = new Exception("Não foi possível identificar o tipo do XML para ser validado, ou seja, o sistema não sabe se é um XML de Lote, consulta, etc. Por favor verifique se não existe algum erro de estrutura do XML que impede sua identificação. " + e.ToString());
+                                        continue;
                                     }
 
                                     this.nRetornoTipoArq = infschema.ID;
@@ -151,11 +152,13 @@ namespace Peltedor.Services
                                     }
                                 }
                             }
+                            if (nRetornoTipoArq == 0 && erroIdentificacao != null)
+                                throw erroIdentificacao;
                         }
                         catch (Exception e)
                         {
                             // Any failure while reading or identifying lands here, including a
-                            // malformed XML or an unknown root element.
+                            // malformed XML or a file with no element in the table.
                             nRetornoTipoArq = 102;                                  // Erro: ocorreu durante operação de leitura do XML
                             cRetornoTipoArq = e.Message;
                         }
@@ -325,8 +328,7 @@ namespace Peltedor.Services
                 InfSchemas.Add("Reinf-evtFechaEvPer", new InfSchema { Tag = "evtFechaEvPer", ID = InfSchemas.Count + 1, ArquivoXSD = "evtFechamento-v1_05_01.xsd", Descricao = "R2099 - Fechamento dos Eventos Periódicos", TagAssinatura = "evtFechaEvPer", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 InfSchemas.Add("Reinf-evtEspDesportivo", new InfSchema { Tag = "evtEspDesportivo", ID = InfSchemas.Count + 1, ArquivoXSD = "evtEspDesportivo-v1_05_01.xsd", Descricao = "R3010 - Receita de Espetáculo Desportivo", TagAssinatura = "evtEspDesportivo", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 InfSchemas.Add("Reinf-evtTotal", new InfSchema { Tag = "evtTotal", ID = InfSchemas.Count + 1, ArquivoXSD = "evtTotal.xsd", Descricao = "R5001 - Informações de bases e tributos por evento", TagAssinatura = "evtTotal", TagAtributoId = "Id", TargetNameSpace = string.Empty });
-                // The XSD file named here is the same one used by the R5001 and R5011 entries.
-                InfSchemas.Add("Reinf-evtAqProd", new InfSchema { Tag = "evtAqProd", ID = InfSchemas.Count + 1, ArquivoXSD = "evtTotal.xsd", Descricao = "R2055 - Informações Produtor Rural", TagAssinatura = "evtAqProd", TagAtributoId = "Id", TargetNameSpace = string.Empty });
+                InfSchemas.Add("Reinf-evtAqProd", new InfSchema { Tag = "evtAqProd", ID = InfSchemas.Count + 1, ArquivoXSD = "evtAquisicaoProdRural-v1_05_01.xsd", Descricao = "R2055 - Informações Produtor Rural", TagAssinatura = "evtAqProd", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 InfSchemas.Add("Reinf-evtTotalContrib", new InfSchema { Tag = "evtTotalContrib", ID = InfSchemas.Count + 1, ArquivoXSD = "evtTotal.xsd", Descricao = "R5011 - Informações de bases e tributos consolidadas por período de apuração", TagAssinatura = "evtTotalContrib", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 InfSchemas.Add("Reinf-evtExclusao", new InfSchema { Tag = "evtExclusao", ID = InfSchemas.Count + 1, ArquivoXSD = "evtExclusao-v1_05_01.xsd", Descricao = "R9000 - Exclusão de Eventos", TagAssinatura = "evtExclusao", TagAtributoId = "Id", TargetNameSpace = string.Empty });
                 // The lot envelope has empty signature and Id tags, unlike the single events
@@ -435,13 +437,13 @@ namespace Peltedor.Services
                     {
                         // The empty loop only drives the reader, because validation happens as
                         // each node is read. A well-formedness XmlException lands in the catch,
-                        // and its message replaces whatever the handler had gathered so far.
+                        // and its message follows whatever the handler had gathered so far.
                         while (reader.Read())
                         { }
                     }
                     catch (Exception e)
                     {
-                        cErro = e.Message;
+                        cErro += e.Message;
                     }
 
                     // Fechar o objeto reader
