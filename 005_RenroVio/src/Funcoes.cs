@@ -40,8 +40,8 @@ namespace RenroVio
             // tpEmis is written with the default DateTime.ToString, so the format follows the
             // current culture.
             str.AppendFormat("<tpEmis>{0}</tpEmis>", tpEmis);
-            str.AppendFormat("<xMotivo>{0}</xMotivo>", cmotivo);
-            str.AppendFormat("<xLink>{0}</xLink>", clink);
+            str.AppendFormat("<xMotivo>{0}</xMotivo>", System.Security.SecurityElement.Escape(cmotivo));
+            str.AppendFormat("<xLink>{0}</xLink>", System.Security.SecurityElement.Escape(clink));
             str.AppendFormat("<xXml>{0}</xXml>", cxmlretorno);
             str.Append("</retNFSe>");
             conteudoXML = str.ToString();//Indica o conteudo XML que deve ser gravado no arquivo.

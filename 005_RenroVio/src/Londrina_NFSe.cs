@@ -221,10 +221,10 @@ namespace RenroVio
 
                 if (xe.GetElementsByTagName("ValorDeducoes")[0] != null)
                 {
-                    // Deductions are subtracted after the comma swap, and Convert.ToDecimal and
+                    // Deductions get the same comma swap and are subtracted; Convert.ToDecimal and
                     // Convert.ToString use the current culture. With comma decimals, "1000,00"
-                    // minus "200,00" gives "800,00".
-                    cLotLondon.@base = Convert.ToString(Convert.ToDecimal(cLotLondon.@base) - Convert.ToDecimal(xe.GetElementsByTagName("ValorDeducoes")[0].InnerText));
+                    // minus "200.00" gives "800,00".
+                    cLotLondon.@base = Convert.ToString(Convert.ToDecimal(cLotLondon.@base) - Convert.ToDecimal(xe.GetElementsByTagName("ValorDeducoes")[0].InnerText.Replace(".", ",")));
                 }
 
                 // Repeated in case the culture's ToString produced a dot.
@@ -504,7 +504,7 @@ namespace RenroVio
 
 
             // Failures inside this try, including an empty error array read at index 0, end in a
-            // message box, and no response XML is written.
+            // message box, and the response XML carries the message.
             try
             {
                 cRetLon = clLondrina.GerarNota(cLotLondon, out cErrLon);
@@ -527,6 +527,7 @@ namespace RenroVio
             catch (System.Exception err)
             {
                 System.Windows.Forms.MessageBox.Show(err.Message, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Funcoes.resposta_xml(nambiente, "9999", 0, "ERRO", ccaminho, carqxml, err.Message, DateTime.Now, "", " ");
 
             }
 
@@ -596,24 +597,28 @@ namespace RenroVio
             }
 
 
-            // There is no try block here, unlike generation, so service and parse exceptions
-            // propagate to the caller.
-            cRetLon = clLondrina.CancelarNota(cCanNota, out cErrCan);
-
-            if (cRetLon.Resultado == 1)
+            // There is no catch here, unlike generation, so service and parse exceptions
+            // propagate to the caller; the client is disposed either way.
+            try
             {
-                // Status is the numeric Resultado, which is "1" on this branch.
-                Funcoes.resposta_xml(nambiente, cRetLon.Resultado.ToString(), cRetLon.Nota, cRetLon.autenticidade, ccaminho, carqxml, "Aprovado", DateTime.Now, cRetLon.LinkImpressao,"");
+                cRetLon = clLondrina.CancelarNota(cCanNota, out cErrCan);
 
+                if (cRetLon.Resultado == 1)
+                {
+                    // Status is the numeric Resultado, which is "1" on this branch.
+                    Funcoes.resposta_xml(nambiente, cRetLon.Resultado.ToString(), cRetLon.Nota, cRetLon.autenticidade, ccaminho, carqxml, "Aprovado", DateTime.Now, cRetLon.LinkImpressao,"");
+
+                }
+                else
+                {
+                    Funcoes.resposta_xml(nambiente, cErrCan[0].id, cRetLon.Nota, cRetLon.autenticidade, ccaminho, carqxml, Convert.ToString(cErrCan[0].DescricaoErro), DateTime.Now,"","");
+
+                }
             }
-            else
+            finally
             {
-                Funcoes.resposta_xml(nambiente, cErrCan[0].id, cRetLon.Nota, cRetLon.autenticidade, ccaminho, carqxml, Convert.ToString(cErrCan[0].DescricaoErro), DateTime.Now,"","");
-
+                clLondrina.Dispose();
             }
-
-
-            clLondrina.Dispose();
         }
 
         public void ConsultarNFSe_Londrina(int nambiente, string cusuario, string csenha, string carqxml, string ccaminho)
@@ -672,25 +677,30 @@ namespace RenroVio
 
             }
 
-            consNota = clLondrina.ConsultarNfseServicoPrestado(cConNota, out cErrCon);
-
-            // Only a reply of exactly one space counts as failure. Any other string, empty
-            // included, is written as processed with the reply attached.
-            if(consNota != " ")
+            try
             {
-                // The requested number is passed as the invoice number and authenticity is empty.
-                // The raw reply goes in the last argument.
-                Funcoes.resposta_xml(nambiente, "1", cConNota.numero_nfse, "", ccaminho, carqxml, "Processado", DateTime.Now, "", consNota);
+                consNota = clLondrina.ConsultarNfseServicoPrestado(cConNota, out cErrCon);
 
+                // Only a reply of exactly one space counts as failure. Any other string, empty
+                // included, is written as processed with the reply attached.
+                if(consNota != " ")
+                {
+                    // The requested number is passed as the invoice number and authenticity is empty.
+                    // The raw reply goes in the last argument.
+                    Funcoes.resposta_xml(nambiente, "1", cConNota.numero_nfse, "", ccaminho, carqxml, "Processado", DateTime.Now, "", consNota);
+
+                }
+                else
+                {
+                    // Relies on the service filling cErrCon when it returns the single space. With no
+                    // catch here, an empty array or a parse error reaches the caller.
+                    Funcoes.resposta_xml(nambiente, cErrCon[0].id, cConNota.numero_nfse, "", ccaminho, carqxml, Convert.ToString(cErrCon[0].DescricaoErro), DateTime.Now,"","");
+                }
             }
-            else
+            finally
             {
-                // Relies on the service filling cErrCon when it returns the single space. With no
-                // try here, an empty array or a parse error reaches the caller.
-                Funcoes.resposta_xml(nambiente, cErrCon[0].id, cConNota.numero_nfse, "", ccaminho, carqxml, Convert.ToString(cErrCon[0].DescricaoErro), DateTime.Now,"","");
+                clLondrina.Dispose();
             }
-           
-            clLondrina.Dispose();
         }
 
 

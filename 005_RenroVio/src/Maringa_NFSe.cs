@@ -189,8 +189,7 @@ namespace RenroVio {
                 try
                 {
                     // Any exception from the call, the write or the reload lands in the catch
-                    // below, which only shows a message box, so no -ret file is produced for that
-                    // request.
+                    // below, which shows a message box and writes the -ret file with its message.
                     xml1 = NfseServicesService.EnviarLoteRpsSincrono(AssinDigit.XMLStringAssinado);
                     string arquivo_xml = Funcoes.ExtrairNomeArq(carqxml, ".xml");
                     SW_2 = File.CreateText(ccaminho + "\\temporario\\" + arquivo_xml + ".xml");
@@ -241,6 +240,7 @@ namespace RenroVio {
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Funcoes.resposta_xml(nambiente, "9999", 0, "ERRO", ccaminho, carqxml, ex.Message, DateTime.Now, "", " ");
                 }
             }
         }

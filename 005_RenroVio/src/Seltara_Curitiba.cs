@@ -239,6 +239,7 @@ namespace RenroVio
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message,"Erro",MessageBoxButtons.OK,MessageBoxIcon.Error);
+                    Funcoes.resposta_xml(nambiente, "9999", 0, "ERRO", ccaminho, carqxml, e.Message, DateTime.Now, "", " ");
                 }
             }
             else
@@ -429,7 +430,11 @@ namespace RenroVio
 
                     Funcoes.resposta_xml(nambiente, "135", nnumero, "", ccaminho, carqxml, "Aprovado", dtdatahoracan, string.Empty, resp);
                 }
-            }            
+            }
+            else
+            {
+                Funcoes.resposta_xml(nambiente, "9999", 0, "ERRO", ccaminho, carqxml, "Assinatura: " + nretass.ToString(), DateTime.Now, "", " ");
+            }
         }        
 
         public void ConsultarNFSe_Curitiba(int nambiente, string cusuario, string csenha, string carqxml, string ccaminho)

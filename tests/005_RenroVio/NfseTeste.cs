@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Xml;
 using RenroVio;
+using Testes.NFeCertificado35;
 using Xunit;
 
 namespace Testes.RenroVio
@@ -193,6 +194,17 @@ namespace Testes.RenroVio
             Assert.True(Guardado("temporario", "londrina"));
         }
 
+        /// <summary>Sem resposta do serviço (o proxy numa porta fechada): a janela de erro, e o -ret.xml com a mensagem.</summary>
+        [Fact]
+        public void ServicoForaDoAr_ErroNoRet()
+        {
+            File.WriteAllText(Path.Combine(pasta, "Nfse-Configura.xml"), "<Nfse_configuracoes><Proxy>true</Proxy><ProxyServidor>127.0.0.1</ProxyServidor><ProxyPorta>1</ProxyPorta></Nfse_configuracoes>");
+            string retorno = Seletor.Responder("Return", null, () => Executar(new Maringa_NFSe().Gerar, "maringa", NovoRps(LoteMaringa)));
+            Assert.Equal("9999", Campo(retorno, "cStat"));
+            Assert.NotEmpty(Campo(retorno, "xMotivo"));
+            Assert.True(Guardado("temporario", "maringa"));
+        }
+
         /// <summary>
         /// O que Londrina_NFSe põe no tcDescricaoRps, visto na consulta da nota emitida (o serviço a
         /// guarda): valores com vírgula, deduções na base, códigos de situação de 4113700, tipo do tomador.
@@ -204,14 +216,16 @@ namespace Testes.RenroVio
         [InlineData("4113700", "<ExigibilidadeISS>1</ExigibilidadeISS><NaturezaOperacao>3</NaturezaOperacao>", "<Cpf>11144477735</Cpf>", "is", "800,25", "", 2)]
         [InlineData("4113700", "<ResponsavelRetencao>1</ResponsavelRetencao>", "<Cpf>11144477735</Cpf>", "tt", "800,25", "", 2)]
         [InlineData("4113700", "<RegimeEspecialTributacao>5</RegimeEspecialTributacao>", "<Cpf>11144477735</Cpf>", "tf", "0,00", "", 2)]
+        [InlineData("4113700", "<ResponsavelRetencao>1</ResponsavelRetencao>", "<Cpf>11144477735</Cpf>", "tt", "800,25", "", 2, "200.25")]
         [InlineData("4106902", "<ExigibilidadeISS>1</ExigibilidadeISS>", "<Cpf>11144477735</Cpf>", null, null, null, 0)]
-        public void Londrina_MapeiaEntradaNoRps(string municipio, string servico, string tomador, string situacao, string baseCalculo, string retencao, int tipoTomador)
+        public void Londrina_MapeiaEntradaNoRps(string municipio, string servico, string tomador, string situacao, string baseCalculo, string retencao, int tipoTomador, string deducoes = "200,25")
         {
             var cultura = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
             try
             {
-                string retorno = Executar(new Londrina_NFSe().Gerar, "rps", NovoRps(RpsLondrina).Replace("{MUN}", municipio).Replace("{SERVICO}", servico).Replace("{TOMADOR}", tomador));
+                string retorno = Executar(new Londrina_NFSe().Gerar, "rps", NovoRps(RpsLondrina).Replace("{MUN}", municipio).Replace("{SERVICO}", servico).Replace("{TOMADOR}", tomador)
+                    .Replace("200,25", deducoes));
                 if (situacao == null)
                 {
                     // Fora de 4113700 o código numérico vai como veio, e o serviço o recusa.
@@ -243,6 +257,12 @@ namespace Testes.RenroVio
             Funcoes.Move(origem, destino);
             Assert.False(File.Exists(origem));
             Assert.Equal("novo", File.ReadAllText(destino));
+
+            // O motivo e o link vão como texto no -ret.xml.
+            File.WriteAllText(origem, "");
+            Funcoes.resposta_xml(2, "E1", 0, "", pasta, origem, "Valor <0> & recusado", DateTime.Now, "https://nfse/imprimir?nota=1&codigo=2", " ");
+            Assert.Equal("Valor <0> & recusado", Campo(File.ReadAllText(Path.Combine(pasta, "retorno", "origem-ret.xml")), "xMotivo"));
+            Assert.Equal("https://nfse/imprimir?nota=1&codigo=2", Campo(File.ReadAllText(Path.Combine(pasta, "retorno", "origem-ret.xml")), "xLink"));
 
             Assert.Equal("202412", Funcoes.AnoMesSalvo(new DateTime(2024, 12, 31)));
             Assert.Equal("098703", Funcoes.AnoMesSalvo(new DateTime(987, 3, 5)));
