@@ -21,10 +21,15 @@ namespace Ferramentas.Database
                 AbrirConexao();
 
             DataSet dataSet = new DataSet();
-            iAdapter.Fill(dataSet);
-
-            if (!ConexaoAutomatica)
-                FecharConexao();
+            try
+            {
+                iAdapter.Fill(dataSet);
+            }
+            finally
+            {
+                if (!ConexaoAutomatica)
+                    FecharConexao();
+            }
 
             if (dataSet.Tables.Count > 0)
                 return dataSet.Tables[0];
@@ -39,10 +44,15 @@ namespace Ferramentas.Database
                 if (!AbrirConexao())
                     return 0;
 
-            registrosAfetados = iComando.ExecuteNonQuery();
-
-            if (!ConexaoAutomatica)
-                FecharConexao();
+            try
+            {
+                registrosAfetados = iComando.ExecuteNonQuery();
+            }
+            finally
+            {
+                if (!ConexaoAutomatica)
+                    FecharConexao();
+            }
 
             return registrosAfetados;
         }

@@ -39,6 +39,26 @@ namespace Ferramentas.Database
             return string.Format("INSERT INTO {0}({1}) VALUES ({2})", tabela, MontarColunas(registro), MontarValores(registro));
         }
 
+        /// <summary>
+        /// INSERT that also returns the id the database generated; empty where the engine has no such form.
+        /// </summary>
+        public string MontarINSERT_ID(string comandoInsert, string colunaID)
+        {
+            switch (TipoValor.TipoDatabase)
+            {
+                case TipoDatabase.Firebird:
+                    return string.Format("{0} RETURNING {1}", comandoInsert, colunaID);
+                case TipoDatabase.MySQL:
+                    return string.Format("{0}; SELECT LAST_INSERT_ID()", comandoInsert);
+                case TipoDatabase.SQLServer:
+                    return string.Format("{0}; SELECT SCOPE_IDENTITY()", comandoInsert);
+                case TipoDatabase.PostgresSQL:
+                    return string.Format("{0} RETURNING {1}", comandoInsert, colunaID);
+                default:
+                    return "";
+            }
+        }
+
 
         public string MontarSELECT_All(string tabela)
         {
@@ -52,7 +72,16 @@ namespace Ferramentas.Database
 
         public string MontarSELECT_TopWhere(string tabela, string clausulaWhere, int top, string orderby)
         {
-            return string.Format("SELECT TOP {2} * FROM {0} WHERE {1} ORDER BY {3} desc ", tabela, clausulaWhere, top, orderby);
+            switch (TipoValor.TipoDatabase)
+            {
+                case TipoDatabase.Firebird:
+                    return string.Format("SELECT FIRST {2} * FROM {0} WHERE {1} ORDER BY {3} desc ", tabela, clausulaWhere, top, orderby);
+                case TipoDatabase.MySQL:
+                case TipoDatabase.PostgresSQL:
+                    return string.Format("SELECT * FROM {0} WHERE {1} ORDER BY {3} desc LIMIT {2}", tabela, clausulaWhere, top, orderby);
+                default:
+                    return string.Format("SELECT TOP {2} * FROM {0} WHERE {1} ORDER BY {3} desc ", tabela, clausulaWhere, top, orderby);
+            }
         }
         public string MontarSELECT_Igual<T>(string tabela, string coluna, T valor)
         {

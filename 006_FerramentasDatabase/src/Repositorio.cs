@@ -114,7 +114,7 @@ namespace Ferramentas.Database
             KeyValuePair<string, Type> valor;
             foreach (var c in tabela.Colunas)
             {
-                valor = new KeyValuePair<string, Type>(tipo.GetProperty(c.Value).GetValue(atual, null).ToString(), estrutura.Columns[c.Key].DataType);
+                valor = new KeyValuePair<string, Type>(Convert.ToString(tipo.GetProperty(c.Value).GetValue(atual, null)), estrutura.Columns[c.Key].DataType);
                 registro.Add(c.Key, valor);
             }
 
@@ -129,6 +129,12 @@ namespace Ferramentas.Database
                     registro.Add(tabela.ColunaID, new KeyValuePair<string, Type>((codUltimo + 1).ToString(), typeof(int)));
                 strSQL = ClienteDB.Construtor.MontarINSERT(tabela.Nome, registro);
                 PropertyInfo javaEhUmSaco = tipo.GetProperty(tabela.PropriedadeID);
+                string strID = tabela.AutoIncrementoID ? ClienteDB.Construtor.MontarINSERT_ID(strSQL, tabela.ColunaID) : "";
+                if (strID.Length > 0)
+                {
+                    javaEhUmSaco.SetValue(atual, Convert.ToInt32(ClienteDB.Query(strID).Rows[0][0]), null);
+                    return;
+                }
                 javaEhUmSaco.SetValue(atual, codUltimo + 1, null);
             }
             ClienteDB.NonQuery(strSQL);

@@ -68,12 +68,13 @@ namespace Ferramentas.Database
             {
                 var propriedade = tipo.GetProperty(c.Value);
                 var t = propriedade.PropertyType;
+                if (registro[c.Key] == DBNull.Value) continue;
 
                 switch (t.FullName)
                 {
                     case "System.Int16": propriedade.SetValue(novo, Convert.ToInt16(registro[c.Key]), null); break;
                     case "System.Int32": propriedade.SetValue(novo, Convert.ToInt32(registro[c.Key]), null); break;
-                    case "System.Float": propriedade.SetValue(novo, (float)registro[c.Key], null); break;
+                    case "System.Single": propriedade.SetValue(novo, (float)registro[c.Key], null); break;
                     case "System.Double": propriedade.SetValue(novo, (double)registro[c.Key], null); break;
                     case "System.Decimal": propriedade.SetValue(novo, (decimal)registro[c.Key], null); break;
                     case "System.String": propriedade.SetValue(novo, ((string)registro[c.Key]).Trim(), null); break;

@@ -18,6 +18,8 @@ namespace Ferramentas.Database
                 case "System.Int16": return Inteiro(valor);
                 case "System.Int32": return Inteiro(valor);
                 case "System.Decimal": return Decimal(valor);
+                case "System.Single": return valor.Replace(',', '.');
+                case "System.Double": return valor.Replace(',', '.');
                 case "System.String": return String(valor);
                 case "System.DateTime": return DataHora(valor);
                 case "System.MySqlDateTime": return DataHora(valor);
@@ -89,7 +91,7 @@ namespace Ferramentas.Database
                 case TipoDatabase.VisualFoxPRO: if (_valor) return ".T."; else return ".F.";
                 case TipoDatabase.Firebird: if (_valor) return "TRUE"; else return "FALSE";
                 case TipoDatabase.MySQL: if (_valor) return "TRUE"; else return "FALSE";
-                case TipoDatabase.SQLServer: if (_valor) return "TRUE"; else return "FALSE";
+                case TipoDatabase.SQLServer: if (_valor) return "1"; else return "0";
                 case TipoDatabase.PostgresSQL: if (_valor) return "TRUE"; else return "FALSE";
                 default: if (_valor) return "TRUE"; else return "FALSE";//poss viram erros em dbs que nao conheco
             }

@@ -25,6 +25,14 @@ namespace Testes.FerramentasDatabase
         public string Descricao { get; set; }
     }
 
+    [Tabela("medida_teste")]
+    public class Medida : Modelo
+    {
+        [Identidade(true)] public int Codigo { get; set; }
+        public string Nome { get; set; }
+        public float Valor { get; set; }
+    }
+
     public class ConstrutorSQLTeste
     {
         public ConstrutorSQLTeste() { Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR"); }
@@ -49,22 +57,25 @@ namespace Testes.FerramentasDatabase
             Assert.Equal("'1900.01.01 00:00:00'", mysql.DataHora("nada"));
             Assert.Equal("TRUE", mysql.Formatar("True", typeof(bool)));
             Assert.Equal("FALSE", mysql.Formatar("False", typeof(bool)));
+            Assert.Equal("1", new TipoValor(TipoDatabase.SQLServer).Formatar("True", typeof(bool)));
+            Assert.Equal("1.5", mysql.Formatar("1,5", typeof(float)));
             Assert.Equal(".T.", fox.Booleano("t"));
             Assert.Equal(".F.", fox.Booleano("F"));
         }
 
         [Theory]
-        [InlineData(TipoDatabase.VisualFoxPRO, "SELECT TOP 1 * FROM t WHERE id = 5 ORDER BY id", "SELECT TOP 1 * FROM t WHERE id < 5 ORDER BY id DESC", "SELECT * FROM t WHERE .F.")]
-        [InlineData(TipoDatabase.Firebird, "SELECT FIRST 1 * FROM t WHERE id = 5 ORDER BY id", "SELECT FIRST 1 * FROM t WHERE id < 5 ORDER BY id DESC", "SELECT FIRST 0 * FROM t")]
-        [InlineData(TipoDatabase.MySQL, "SELECT * FROM t WHERE id = 5 ORDER BY id LIMIT 1", "SELECT * FROM t WHERE id < 5 ORDER BY id DESC LIMIT 1", "SELECT * FROM t LIMIT 0")]
-        [InlineData(TipoDatabase.SQLServer, "SELECT TOP 1 * FROM t WHERE id = 5 ORDER BY id", "SELECT TOP 1 * FROM t WHERE id < 5  ORDER BY id DESC", "SELECT top 0 * FROM t")]
-        [InlineData(TipoDatabase.PostgresSQL, "SELECT * FROM t WHERE id = 5 ORDER BY id LIMIT 1", "SELECT * FROM t WHERE id < 5 ORDER BY id DESC LIMIT 1", "SELECT * FROM t LIMIT 0")]
-        public void SelectPorBanco(TipoDatabase banco, string igual, string menor, string estrutura)
+        [InlineData(TipoDatabase.VisualFoxPRO, "SELECT TOP 1 * FROM t WHERE id = 5 ORDER BY id", "SELECT TOP 1 * FROM t WHERE id < 5 ORDER BY id DESC", "SELECT * FROM t WHERE .F.", "SELECT TOP 2 * FROM t WHERE a ORDER BY id desc ")]
+        [InlineData(TipoDatabase.Firebird, "SELECT FIRST 1 * FROM t WHERE id = 5 ORDER BY id", "SELECT FIRST 1 * FROM t WHERE id < 5 ORDER BY id DESC", "SELECT FIRST 0 * FROM t", "SELECT FIRST 2 * FROM t WHERE a ORDER BY id desc ")]
+        [InlineData(TipoDatabase.MySQL, "SELECT * FROM t WHERE id = 5 ORDER BY id LIMIT 1", "SELECT * FROM t WHERE id < 5 ORDER BY id DESC LIMIT 1", "SELECT * FROM t LIMIT 0", "SELECT * FROM t WHERE a ORDER BY id desc LIMIT 2")]
+        [InlineData(TipoDatabase.SQLServer, "SELECT TOP 1 * FROM t WHERE id = 5 ORDER BY id", "SELECT TOP 1 * FROM t WHERE id < 5  ORDER BY id DESC", "SELECT top 0 * FROM t", "SELECT TOP 2 * FROM t WHERE a ORDER BY id desc ")]
+        [InlineData(TipoDatabase.PostgresSQL, "SELECT * FROM t WHERE id = 5 ORDER BY id LIMIT 1", "SELECT * FROM t WHERE id < 5 ORDER BY id DESC LIMIT 1", "SELECT * FROM t LIMIT 0", "SELECT * FROM t WHERE a ORDER BY id desc LIMIT 2")]
+        public void SelectPorBanco(TipoDatabase banco, string igual, string menor, string estrutura, string topo)
         {
             var sql = new ConstrutorSQL(banco);
             Assert.Equal(igual, sql.MontarSELECT_Igual("t", "id", 5));
             Assert.Equal(menor, sql.MontarSELECT_Menor("t", "id", 5));
             Assert.Equal(estrutura, sql.MontarSELECT_Estrutura("t"));
+            Assert.Equal(topo, sql.MontarSELECT_TopWhere("t", "a", 2, "id"));
         }
 
         [Fact]
@@ -109,6 +120,29 @@ namespace Testes.FerramentasDatabase
             Assert.Equal("produto", produto.Nome);
             Assert.Equal("id", produto.ColunaID);
             Assert.Equal(new[] { "descricao" }, produto.Colunas.Keys);
+        }
+
+        [Fact]
+        public void RepositorioNoMariaDBComAutoIncrementoFloatENulos()
+        {
+            var cliente = Testes.ConexaoMysql.ClienteMysqlTeste.NovoCliente();
+            cliente.NonQuery("DROP TABLE IF EXISTS medida_teste");
+            cliente.NonQuery("CREATE TABLE medida_teste (codigo INT AUTO_INCREMENT PRIMARY KEY, nome VARCHAR(20), valor FLOAT)");
+            var repositorio = new Repositorio<Medida>(cliente);
+            Medida a = new Medida { Nome = "a", Valor = 1.5f }, b = new Medida { Nome = null }, c = new Medida { Nome = "c" };
+            repositorio.Salvar(a);
+            repositorio.Salvar(b);
+            repositorio.Excluir(b);
+            repositorio.Salvar(c);
+            Assert.Equal(3, c.Codigo);
+            Assert.Equal(1.5f, repositorio.BuscarID(1).Valor);
+            cliente.NonQuery("UPDATE medida_teste SET nome = NULL");
+            Assert.Null(repositorio.BuscarID(3).Nome);
+
+            Assert.ThrowsAny<Exception>(() => cliente.Query("SELECT * FROM nao_existe"));
+            Assert.Equal(ConnectionState.Closed, cliente.IConexao.State);
+            Assert.ThrowsAny<Exception>(() => cliente.NonQuery("DELETE FROM nao_existe"));
+            Assert.Equal(ConnectionState.Closed, cliente.IConexao.State);
         }
     }
 }
