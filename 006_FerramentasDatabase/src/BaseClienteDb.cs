@@ -41,8 +41,7 @@ namespace Ferramentas.Database
             int registrosAfetados = 0;
             
             if (!ConexaoAutomatica)
-                if (!AbrirConexao())
-                    return 0;
+                AbrirConexao();
 
             try
             {

@@ -130,7 +130,7 @@ namespace Ferramentas.Database
                     colSelect += ",";
                 colSelect += coluna.Key;
             }
-            return comando.Replace("*", colSelect);
+            return new System.Text.RegularExpressions.Regex(@"\*").Replace(comando, colSelect, 1);
         }
 
         public string MontarSELECT_Menor<T>(string tabela, string coluna, T valor)
@@ -183,6 +183,7 @@ namespace Ferramentas.Database
 
         public string MontarColunas(DataRow registro, List<string> colunas, bool incluir)
         {
+            colunas = colunas.ConvertAll(c => c.ToLower());
             string columns = string.Empty;
             foreach (DataColumn column in registro.Table.Columns)
             {
@@ -205,6 +206,7 @@ namespace Ferramentas.Database
         }
         public string MontarValores(DataRow registro, List<string> colunas, bool incluir)
         {
+            colunas = colunas.ConvertAll(c => c.ToLower());
             string values = string.Empty;
             foreach (DataColumn column in registro.Table.Columns)
             {
