@@ -9,14 +9,14 @@ namespace ConexaoMysql
         public const string STRING_PADRAO = "SERVER=[host];PORT=[cport];DATABASE=[database]; UID=[usuario]; PASSWORD=[senha];Convert Zero Datetime=True; Allow Zero Datetime=False;Character Set=utf8;Connection Timeout=5";
         public ClienteMysql(string usuario, string senha, string database, string host, string cporta = "3306")
         {
-            // Each placeholder is replaced with the raw argument text, so the values go into the
-            // connection string as given, with no quoting or escaping.
-            this.IConexao = new MySqlConnection(STRING_PADRAO
-                .Replace("[usuario]", usuario)
-                .Replace("[senha]", senha)
-                .Replace("[database]", database)
-                .Replace("[host]", host)
-                .Replace("[cport]", cporta));
+            // The port replaces its placeholder; the other values go through the builder, which
+            // quotes them, so a ';' or '=' in the password stays part of the password.
+            MySqlConnectionStringBuilder conexao = new MySqlConnectionStringBuilder(STRING_PADRAO.Replace("[cport]", cporta));
+            conexao.UserID = usuario;
+            conexao.Password = senha;
+            conexao.Database = database;
+            conexao.Server = host;
+            this.IConexao = new MySqlConnection(conexao.ConnectionString);
             this.CapsLock = false;
             this.Construtor = new ConstrutorSQL(TipoDatabase.MySQL);
         }

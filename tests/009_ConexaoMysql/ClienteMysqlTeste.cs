@@ -41,6 +41,7 @@ namespace Testes.ConexaoMysql
             Assert.Equal(ConnectionState.Open, cliente.IConexao.State);
             Assert.True(cliente.FecharConexao());
             Assert.False(NovoCliente("senha-errada").TestarConexao());
+            Assert.Equal("a;b=c", new MySql.Data.MySqlClient.MySqlConnectionStringBuilder(NovoCliente("a;b=c").IConexao.ConnectionString).Password);
         }
 
         [Fact]
