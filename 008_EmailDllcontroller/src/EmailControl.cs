@@ -127,9 +127,10 @@ namespace EmailDll.controller
 
 
 
+            // On port 465 with SSL too, the explicit login and password above stay the credential.
             if (clienteSMTP.Port == 465 && clienteSMTP.EnableSsl)
             {
-                clienteSMTP.UseDefaultCredentials = true;
+                clienteSMTP.UseDefaultCredentials = false;
             }
 
 
@@ -137,10 +138,6 @@ namespace EmailDll.controller
             {
 
                 clienteSMTP.Send(nossoEmail);
-                // Attachments are disposed only after a successful send, so on failure the file
-                // handles stay open, including any handle on the temp zip.
-                nossoEmail.Attachments.Dispose();
-                nossoEmail.Dispose();
                // The log records the recipient list after line breaks were removed from it.
                gerarLog(email.emails, "E-mail enviado com sucesso.");
                 
@@ -151,6 +148,14 @@ namespace EmailDll.controller
                 gerarLog(email.emails, ex.ToString());
                 return false;
             }
+            finally
+            {
+                // Attachments (including the temp zip), message and client are released whether
+                // or not the send succeeded.
+                nossoEmail.Attachments.Dispose();
+                nossoEmail.Dispose();
+                clienteSMTP.Dispose();
+            }
 
         }
 
@@ -159,23 +164,25 @@ namespace EmailDll.controller
         {
 
             int cont = 0;
-            // Up to five attempts are made; on the sixth pass the whole process is killed, so a
-            // caller never gets control back after repeated zip failures.
+            Exception erro = null;
+            // Up to five attempts are made; after the fifth failure the last error is logged and
+            // thrown to the caller.
             while (true)
             {
                 cont = cont+1;
 
                 if (cont > 5)
                 {
-                    gerarLog(email.emails, "Erro ao compactar arquivo.");
-                    System.Diagnostics.Process.GetCurrentProcess().Kill();
+                    gerarLog(email.emails, "Erro ao compactar arquivo. " + erro);
+                    throw erro;
                 }
 
             
                 try
                 {
                     // The zip path is fixed, so the previous archive is deleted first and every
-                    // send that zips reuses the same file under temp.
+                    // send that zips reuses the same file under temp (created when missing).
+                    Directory.CreateDirectory("temp");
                     File.Delete("temp/arquivosXml.zip");
 
                     using (ZipFile zip = new ZipFile())
@@ -185,9 +192,9 @@ namespace EmailDll.controller
 
                         foreach (string str in arquivos)
                         {
-                            // The empty directory path puts every file at the root of the archive,
-                            // so two attachments with the same file name collide there.
-                            zip.AddFile(str, "");
+                            // Every file goes at the root of the archive; one whose file name is
+                            // already there goes under the name of its own folder.
+                            zip.AddFile(str, zip.ContainsEntry(Path.GetFileName(str)) ? Path.GetFileName(Path.GetDirectoryName(str)) : "");
                         }
 
 
@@ -198,9 +205,9 @@ namespace EmailDll.controller
 
                     return "temp/arquivosXml.zip";
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    erro = ex;
 
                 }
             }

@@ -105,6 +105,7 @@ namespace Testes.EmailDllcontroller
         [Fact]
         public void SeteOuMaisAnexosVaoNumZipQueSeDescompacta()
         {
+            Directory.Delete("temp", true); // pasta de trabalho ainda sem temp/
             var arquivos = Anexos(7);
             var email = NovoEmail("a@cliente.com.br", string.Join(",", arquivos));
             Assert.True(EmailControl.EnviaEmail(email));
@@ -118,6 +119,10 @@ namespace Testes.EmailDllcontroller
             foreach (var arquivo in arquivos)
                 Assert.Equal(File.ReadAllText(arquivo), File.ReadAllText(Path.Combine(destino, Path.GetFileName(arquivo))));
             Assert.Equal(7, Directory.GetFiles(destino).Length);
+
+            var faltando = NovoEmail("a@cliente.com.br", string.Join(",", arquivos) + ",/tmp/nao-existe.xml");
+            Assert.Throws<FileNotFoundException>(() => EmailControl.EnviaEmail(faltando));
+            Assert.Contains("[a@cliente.com.br][Erro ao compactar arquivo. System.IO.FileNotFoundException", Log());
         }
 
         [Fact]
@@ -127,9 +132,14 @@ namespace Testes.EmailDllcontroller
             livre.Start();
             var porta = ((IPEndPoint)livre.LocalEndpoint).Port.ToString();
             livre.Stop();
-            var email = NovoEmail("a@cliente.com.br", porta: porta);
+            var email = NovoEmail("a@cliente.com.br", Anexos(1)[0], porta);
             Assert.False(EmailControl.EnviaEmail(email));
             Assert.Contains("[" + email.emails + "][System.Net.Mail.SmtpException", Log());
+            File.WriteAllText(email.anexo, "<n>2</n>"); // o anexo não fica preso depois da falha
+
+            var ssl = NovoEmail("a@cliente.com.br", porta: "465");
+            ssl.ssl = true; // com o login e a senha dados (não há servidor em 465 aqui)
+            Assert.False(EmailControl.EnviaEmail(ssl));
         }
 
         [Theory]
