@@ -140,8 +140,11 @@ namespace Testes.IntegradorPGDAS18
         [Fact]
         public void JanelaContinuaASessaoEPreencheOPeriodo()
         {
-            string pagina = Navegar(Calculado());
+            PGDAS18 pgdas18 = Calculado();
+            pgdas18.CookieContainer.Add(new Cookie("sessaoSegura", "1", "/", "www8.receita.fazenda.gov.br") { Secure = true }); // como o site costuma marcar
+            string pagina = Navegar(pgdas18);
             Assert.Contains("cookies: sessaoPgdasd=", pagina);
+            Assert.Contains("sessaoSegura=1", pagina);
             Assert.Contains("document.getElementById('pa').value = '012018'", pagina);
         }
 
@@ -161,6 +164,8 @@ namespace Testes.IntegradorPGDAS18
             pgdas18.Download("https://www8.receita.fazenda.gov.br/SimplesNacional/Aplicacoes/ATSPO/pgdasd2018.app/emissao/das?numero=" + numero);
             Assert.Equal(das, File.ReadAllBytes(arquivo));
             File.Delete(arquivo);
+            var erro = Assert.Throws<WebException>(() => pgdas18.Download("https://www8.receita.fazenda.gov.br/SimplesNacional/Aplicacoes/ATSPO/pgdasd2018.app/emissao/das?numero=0"));
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)erro.Response).StatusCode);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace IntegradorPGDAS18.Browser
             }
             catch
             {
-                return null;
+                throw;
             }
         }
 

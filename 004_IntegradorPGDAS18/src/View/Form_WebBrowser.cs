@@ -23,7 +23,7 @@ namespace IntegradorPGDAS18.View
 
             if (CEF.Initialize(settings))
             {
-                Uri url = new Uri("http://www8.receita.fazenda.gov.br/");
+                Uri url = new Uri("https://www8.receita.fazenda.gov.br/");
 
                 foreach (System.Net.Cookie cookie in _pgdas18.CookieContainer.GetCookies(url))
                 {
