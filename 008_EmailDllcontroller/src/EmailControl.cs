@@ -127,10 +127,12 @@ namespace EmailDll.controller
 
 
 
-            // On port 465 with SSL too, the explicit login and password above stay the credential.
-            if (clienteSMTP.Port == 465 && clienteSMTP.EnableSsl)
+            // On port 465 with SSL the default credentials are used only when no password is
+            // given; otherwise the explicit login and password above stay the credential (setting
+            // UseDefaultCredentials, true or false, replaces Credentials).
+            if (clienteSMTP.Port == 465 && clienteSMTP.EnableSsl && string.IsNullOrEmpty(email.senha))
             {
-                clienteSMTP.UseDefaultCredentials = false;
+                clienteSMTP.UseDefaultCredentials = true;
             }
 
 
