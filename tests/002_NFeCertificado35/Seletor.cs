@@ -5,6 +5,9 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
+// Uma classe de testes de cada vez: o Mono às vezes cai ao carregar assemblies em várias threads ao mesmo tempo.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Testes.NFeCertificado35
 {
     /// <summary>Os testes que abrem a janela de seleção de certificado: um de cada vez.</summary>
