@@ -47,13 +47,12 @@ namespace Ferramentas.Database
             switch (TipoValor.TipoDatabase)
             {
                 case TipoDatabase.Firebird:
+                case TipoDatabase.PostgresSQL:
                     return string.Format("{0} RETURNING {1}", comandoInsert, colunaID);
                 case TipoDatabase.MySQL:
                     return string.Format("{0}; SELECT LAST_INSERT_ID()", comandoInsert);
                 case TipoDatabase.SQLServer:
                     return string.Format("{0}; SELECT SCOPE_IDENTITY()", comandoInsert);
-                case TipoDatabase.PostgresSQL:
-                    return string.Format("{0} RETURNING {1}", comandoInsert, colunaID);
                 default:
                     return "";
             }

@@ -59,7 +59,7 @@ namespace Testes.Peltedor
             retorno = Hospedeiro("EnvLotereinf", "2", r2055, ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtAqProd", Pfx, "seltara");
             Assert.Contains("evtAquisicaoProdRural-v1_05_01.xsd", File.ReadAllText(retorno));
 
-            string evento = Gravar(ccaminho, "semenvelope", File.ReadAllText(Fechamento("r2099")).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "").Replace("<Reinf xmlns=\"http://www.reinf.esocial.gov.br/schemas/evtFechamento/v1_05_01\">", "").Replace("</Reinf>", ""));
+            string evento = Gravar(ccaminho, "semenvelope", Xml(Fechamento("r2099")).DocumentElement.InnerXml);
             retorno = dll.EnvLotereinf(2, evento, ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
             Assert.Equal(Devolvido(ccaminho, "retorno", "semenvelope-ret.xml"), retorno);
             Assert.Equal("Assinatura: 1", File.ReadAllText(retorno));
