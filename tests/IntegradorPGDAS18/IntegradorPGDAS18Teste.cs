@@ -17,7 +17,7 @@ namespace Testes.IntegradorPGDAS18
     public class ProgramaTeste
     {
         public static readonly string Porta = Environment.GetEnvironmentVariable("SERVICOS_GOVERNO_PORTA") ?? "8877";
-        public static readonly string Entrada = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "004_IntegradorPGDAS18", "exemplo", "entrada.xml"));
+        public static readonly string Entrada = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "IntegradorPGDAS18", "exemplo", "entrada.xml"));
 
         static Process Iniciar(string pasta, string porta, params string[] argumentos)
         {
