@@ -32,20 +32,18 @@ namespace certificado
                 X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
 
                 // Seleciona certificato com diálogo do windows
-                X509Certificate2Collection collection2 = X509Certificate2UI.SelectFromCollection(collection1, "Seleção de certificado", "Selecione o certificado digital da sua empresa", X509SelectionFlag.SingleSelection);
+                X509Certificate2Collection escolhidos = X509Certificate2UI.SelectFromCollection(collection1, "Seleção de certificado", "Selecione o certificado digital da sua empresa", X509SelectionFlag.SingleSelection);
                 // Cancelling the dialog returns an empty collection, so no file is written.
-                if (collection2.Count > 0)
+                if (escolhidos.Count > 0)
                 {
-                    X509Certificate2 x509Cert = collection2[0];
-
                     XElement xml = new XElement("certificado");
-                    xml.Add(new XElement("Nome", collection2[0].Subject.ToString()));
-                    xml.Add(new XElement("DigitalThumbPrint", collection2[0].Thumbprint.ToString()));
-                    xml.Add(new XElement("Serial", collection2[0].SerialNumber.ToString()));
+                    xml.Add(new XElement("Nome", escolhidos[0].Subject.ToString()));
+                    xml.Add(new XElement("DigitalThumbPrint", escolhidos[0].Thumbprint.ToString()));
+                    xml.Add(new XElement("Serial", escolhidos[0].SerialNumber.ToString()));
                     // The dates use the current culture's short date format, so their text depends
                     // on the machine's regional settings.
-                    xml.Add(new XElement("Dtinicial", collection2[0].NotBefore.ToShortDateString()));
-                    xml.Add(new XElement("DtFinal", collection2[0].NotAfter.ToShortDateString()));
+                    xml.Add(new XElement("Dtinicial", escolhidos[0].NotBefore.ToShortDateString()));
+                    xml.Add(new XElement("DtFinal", escolhidos[0].NotAfter.ToShortDateString()));
                     // The file is overwritten, not appended, in the working directory, using
                     // Windows-1252 encoding.
                     using (StreamWriter xmlSalva = new StreamWriter("certificado.xml", false, Encoding.GetEncoding(1252)))
