@@ -220,9 +220,9 @@ namespace EmailDll.controller
         public static void DescompactarDiretorio(string arquivoZip, string destino)
         {
 
-            using (ZipFile zip1 = new ZipFile(arquivoZip))
+            using (ZipFile zip = new ZipFile(arquivoZip))
             {
-                zip1.ExtractAll(destino, ExtractExistingFileAction.OverwriteSilently);
+                zip.ExtractAll(destino, ExtractExistingFileAction.OverwriteSilently);
             }
 
 
