@@ -43,14 +43,14 @@ namespace WindowsFormsApp2.Controller
             // repeated separators are tolerated.
             caminhoXml = "C:\\\\VELTAREX\\\\unique\\\\ECAC\\\\arquivos\\\\infounique.xml";
             XElement data = XElement.Load(caminhoXml);
-            XElement mysql = data.Element("dados");
-            tipo = mysql.Element("tipo").Value;
-            dataini = mysql.Element("dataini").Value;
-            datafin = mysql.Element("datafin").Value;
-            tipogera = mysql.Element("tipogera").Value;
-            cnpjemp = mysql.Element("cnpjcpf").Value;
-            codacess = mysql.Element("codigoacess").Value;
-            senha = mysql.Element("senhaacess").Value;
+            XElement dados = data.Element("dados");
+            tipo = dados.Element("tipo").Value;
+            dataini = dados.Element("dataini").Value;
+            datafin = dados.Element("datafin").Value;
+            tipogera = dados.Element("tipogera").Value;
+            cnpjemp = dados.Element("cnpjcpf").Value;
+            codacess = dados.Element("codigoacess").Value;
+            senha = dados.Element("senhaacess").Value;
         }
 
         //Login no E-CAC Receita Federal
