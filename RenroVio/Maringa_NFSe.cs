@@ -152,7 +152,7 @@ namespace RenroVio {
             RenroVio.Services.AssinaturaDigital AssinDigit = new RenroVio.Services.AssinaturaDigital();
             // The signature covers the LoteRps element inside EnviarLoteRpsEnvio; a nonzero
             // cd_erro ends the method silently with no response file.
-            cd_erro = AssinDigit.Assinar(xml1, "EnviarLoteRpsEnvio", "LoteRps", (X509Certificate2)cert);
+            cd_erro = AssinDigit.Assinar(xml1, "EnviarLoteRpsEnvio", "LoteRps", cert);
             if (cd_erro == 0)
             {
                 #region Gravar arquivo assinado em disco
@@ -322,7 +322,7 @@ namespace RenroVio {
             RenroVio.Services.AssinaturaDigital AssinDigit = new RenroVio.Services.AssinaturaDigital();
             // The cancellation request is signed on the InfPedidoCancelamento element inside
             // Pedido; a nonzero cd_erro ends the method silently with no response file.
-            cd_erro = AssinDigit.Assinar(xml1, "Pedido", "InfPedidoCancelamento", (X509Certificate2)cert);
+            cd_erro = AssinDigit.Assinar(xml1, "Pedido", "InfPedidoCancelamento", cert);
             if (cd_erro == 0)
             {
                 #region Gravar arquivo assinado em disco
