@@ -18,20 +18,20 @@ namespace RenroVio
 
         public void Gerar(int nambiente, string cprefeitura, string cusuario, string csenha, string carqxml, string ccaminho)
         {
-            Curitiba_NFSe xx = new Curitiba_NFSe();
-            xx.GerarNFSe_Curitiba(nambiente, cusuario, csenha, carqxml, ccaminho);
+            Curitiba_NFSe cCuritibaNFSe = new Curitiba_NFSe();
+            cCuritibaNFSe.GerarNFSe_Curitiba(nambiente, cusuario, csenha, carqxml, ccaminho);
         }
 
         public void Cancelar(int nambiente, string cprefeitura, string cusuario, string csenha, string carqxml, string ccaminho)
         {
-            Curitiba_NFSe xx = new Curitiba_NFSe();
-            xx.CancelarNFSe_Curitiba(nambiente, cusuario, csenha, carqxml, ccaminho);
+            Curitiba_NFSe cCuritibaNFSe = new Curitiba_NFSe();
+            cCuritibaNFSe.CancelarNFSe_Curitiba(nambiente, cusuario, csenha, carqxml, ccaminho);
         }
 
         public void Consultar(int nambiente, string cprefeitura, string cusuario, string csenha, string carqxml, string ccaminho)
         {
-            Curitiba_NFSe xx = new Curitiba_NFSe();
-            xx.ConsultarNFSe_Curitiba(nambiente, cusuario, csenha, carqxml, ccaminho);
+            Curitiba_NFSe cCuritibaNFSe = new Curitiba_NFSe();
+            cCuritibaNFSe.ConsultarNFSe_Curitiba(nambiente, cusuario, csenha, carqxml, ccaminho);
         }
 
         #endregion
@@ -130,7 +130,7 @@ namespace RenroVio
 
             Certificado2 certificado2 = new Certificado2();
 
-            X509Certificate2 xx = new X509Certificate2();
+            X509Certificate2 oCertificado = new X509Certificate2();
             Certificado certificado = new Certificado();
             AssinaturaDigital assinatura = new AssinaturaDigital();
 
@@ -139,12 +139,12 @@ namespace RenroVio
             {
                 if (certificado.SelecionarCertificado(ccaminho))
                 {
-                    xx = certificado.oCertificado;
+                    oCertificado = certificado.oCertificado;
                 }
             }
 
             //Seleciona o certificado digital
-            xx = certificado.CarregaCertificado(ccaminho);
+            oCertificado = certificado.CarregaCertificado(ccaminho);
 
             int nretass;
             if (DateTime.Compare(DateTime.Now, certificado.dValidadeFinal) > 0)
@@ -156,10 +156,10 @@ namespace RenroVio
             }
             else
             {
-                wsc.ClientCertificates.Add(xx);
+                wsc.ClientCertificates.Add(oCertificado);
 
                 //Assinando o XML
-                nretass = assinatura.Assinar(sArqXMLConteudo, "EnviarLoteRpsEnvio", "LoteRps", xx);                
+                nretass = assinatura.Assinar(sArqXMLConteudo, "EnviarLoteRpsEnvio", "LoteRps", oCertificado);                
             }
 
             if (nretass == 0)
@@ -324,7 +324,7 @@ namespace RenroVio
 
             Certificado2 certificado2 = new Certificado2();
             
-            X509Certificate2 xx = new X509Certificate2();
+            X509Certificate2 oCertificado = new X509Certificate2();
             Certificado certificado = new Certificado();
 
             //Caso o certificado ainda nao esteja configurado no arquivo .ini
@@ -332,17 +332,17 @@ namespace RenroVio
             {
                 if (certificado.SelecionarCertificado(ccaminho))
                 {
-                    xx = certificado.oCertificado;
+                    oCertificado = certificado.oCertificado;
                 }
             }
             
             //Seleciona o certificado digital                
-            xx = certificado.CarregaCertificado(ccaminho);
+            oCertificado = certificado.CarregaCertificado(ccaminho);
 
-            wsc.ClientCertificates.Add(xx);
+            wsc.ClientCertificates.Add(oCertificado);
 
             AssinaturaDigital assinatura = new AssinaturaDigital();
-            int nretass = assinatura.Assinar(sArqXMLConteudo, "Pedido", "InfPedidoCancelamento", xx);
+            int nretass = assinatura.Assinar(sArqXMLConteudo, "Pedido", "InfPedidoCancelamento", oCertificado);
                         
             //Assina a nota
             if (nretass == 0)
@@ -505,7 +505,7 @@ namespace RenroVio
 
             Certificado2 certificado2 = new Certificado2();
             
-            X509Certificate2 xx = new X509Certificate2();
+            X509Certificate2 oCertificado = new X509Certificate2();
             Certificado certificado = new Certificado();
 
             //Caso o certificado ainda nao esteja configurado no arquivo .ini
@@ -513,14 +513,14 @@ namespace RenroVio
             {
                 if (certificado.SelecionarCertificado(ccaminho))
                 {
-                    xx = certificado.oCertificado;
+                    oCertificado = certificado.oCertificado;
                 }
             }
 
             //Seleciona o certificado digital
-            xx = certificado.CarregaCertificado(ccaminho);
+            oCertificado = certificado.CarregaCertificado(ccaminho);
 
-            wsc.ClientCertificates.Add(xx);
+            wsc.ClientCertificates.Add(oCertificado);
 
             int nnumero = 0;
 
