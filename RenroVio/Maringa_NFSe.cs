@@ -221,11 +221,11 @@ namespace RenroVio {
                         XmlNodeList ChvNFe = xmlRps.GetElementsByTagName("InfNfse");
                         foreach (XmlNode node in ChvNFe)
                         {
-                            XmlElement a = (XmlElement)node;
-                            if (a.GetElementsByTagName("CodigoVerificacao")[0] != null)
-                                Chave = a.GetElementsByTagName("CodigoVerificacao")[0].InnerText;
-                            if (a.GetElementsByTagName("Numero")[0] != null)
-                                nota = Convert.ToInt32(a.GetElementsByTagName("Numero")[0].InnerText);
+                            XmlElement infNfse = (XmlElement)node;
+                            if (infNfse.GetElementsByTagName("CodigoVerificacao")[0] != null)
+                                Chave = infNfse.GetElementsByTagName("CodigoVerificacao")[0].InnerText;
+                            if (infNfse.GetElementsByTagName("Numero")[0] != null)
+                                nota = Convert.ToInt32(infNfse.GetElementsByTagName("Numero")[0].InnerText);
                         }
                         if (File.Exists(ccaminho + "\\temporario\\" + arquivo_xml + ".xml"))
                         {
@@ -385,11 +385,11 @@ namespace RenroVio {
                         XmlNodeList ChvNFe = xmlRps.GetElementsByTagName("IdentificacaoNfse");
                         foreach (XmlNode node in ChvNFe)
                         {
-                            XmlElement a = (XmlElement)node;
-                            if (a.GetElementsByTagName("Numero")[0] != null)
-                                nota = Convert.ToInt32(a.GetElementsByTagName("Numero")[0].InnerText);
-                            if (a.GetElementsByTagName("DataHora")[0] != null)
-                                DtCanc = Convert.ToDateTime(a.GetElementsByTagName("DataHora")[0].InnerText);
+                            XmlElement identificacaoNfse = (XmlElement)node;
+                            if (identificacaoNfse.GetElementsByTagName("Numero")[0] != null)
+                                nota = Convert.ToInt32(identificacaoNfse.GetElementsByTagName("Numero")[0].InnerText);
+                            if (identificacaoNfse.GetElementsByTagName("DataHora")[0] != null)
+                                DtCanc = Convert.ToDateTime(identificacaoNfse.GetElementsByTagName("DataHora")[0].InnerText);
                         }
                         // The cancellation response has no key to return, so it is cleared before
                         // reporting status 135 with the cancellation DataHora.
@@ -517,9 +517,9 @@ namespace RenroVio {
                 XmlNodeList ChvNFe = xmlRps.GetElementsByTagName("InfNfse");
                 foreach (XmlNode node in ChvNFe)
                 {
-                    XmlElement a = (XmlElement)node;
-                    if (a.GetElementsByTagName("Numero")[0] != null)
-                        nota = Convert.ToInt32(a.GetElementsByTagName("Numero")[0].InnerText);
+                    XmlElement infNfse = (XmlElement)node;
+                    if (infNfse.GetElementsByTagName("Numero")[0] != null)
+                        nota = Convert.ToInt32(infNfse.GetElementsByTagName("Numero")[0].InnerText);
                 }
                 Chave = "";
                 if (File.Exists(ccaminho + "\\temporario\\" + arquivo_xml + ".xml"))
