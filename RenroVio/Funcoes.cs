@@ -16,7 +16,7 @@ namespace RenroVio
         {
             string conteudoXML;
             string cCamPro = ccaminho + "\\retorno";
-            string cCamRetorno = ccaminho + "\\temporario";
+            string cCamTemporario = ccaminho + "\\temporario";
             string cCamBackup = ccaminho + "\\backup";
             string cNomXML = ExtrairNomeArq(carqxml, ".xml");
 
@@ -51,9 +51,9 @@ namespace RenroVio
                 System.IO.Directory.CreateDirectory(cCamPro);
             }
 
-            if (!System.IO.Directory.Exists(cCamRetorno))
+            if (!System.IO.Directory.Exists(cCamTemporario))
             {
-                System.IO.Directory.CreateDirectory(cCamRetorno);
+                System.IO.Directory.CreateDirectory(cCamTemporario);
             }
 
             if (!System.IO.Directory.Exists(cCamBackup))
@@ -78,7 +78,7 @@ namespace RenroVio
             }
             else
             {
-                Funcoes.Move(carqxml, cCamRetorno + "\\" + cNomXML + ".xml"); //Move o arquivo XML original para a pasta temporario no XML
+                Funcoes.Move(carqxml, cCamTemporario + "\\" + cNomXML + ".xml"); //Move o arquivo XML original para a pasta temporario no XML
             }
 
             //Cria o arquivo XML de Gabarito de NFSe, join de caminho e nome para facilitar
