@@ -128,14 +128,14 @@ namespace Ferramentas.Database
                 if (!tabela.AutoIncrementoID)
                     registro.Add(tabela.ColunaID, new KeyValuePair<string, Type>((codUltimo + 1).ToString(), typeof(int)));
                 strSQL = ClienteDB.Construtor.MontarINSERT(tabela.Nome, registro);
-                PropertyInfo javaEhUmSaco = tipo.GetProperty(tabela.PropriedadeID);
+                PropertyInfo propriedadeID = tipo.GetProperty(tabela.PropriedadeID);
                 string strID = tabela.AutoIncrementoID ? ClienteDB.Construtor.MontarINSERT_ID(strSQL, tabela.ColunaID) : "";
                 if (strID.Length > 0)
                 {
-                    javaEhUmSaco.SetValue(atual, Convert.ToInt32(ClienteDB.Query(strID).Rows[0][0]), null);
+                    propriedadeID.SetValue(atual, Convert.ToInt32(ClienteDB.Query(strID).Rows[0][0]), null);
                     return;
                 }
-                javaEhUmSaco.SetValue(atual, codUltimo + 1, null);
+                propriedadeID.SetValue(atual, codUltimo + 1, null);
             }
             ClienteDB.NonQuery(strSQL);
         }
