@@ -64,7 +64,7 @@ namespace WindowsFormsApp2.Controller
             // run do not carry into the next.
             string caminhoPdf = @"C:\VELTAREX\unique\ECAC\arquivos\";
             chromeOptions.AddUserProfilePreference("download.default_directory", caminhoPdf);
-            chromeOptions.AddUserProfilePreference("download.Prompt_for_download", false);
+            chromeOptions.AddUserProfilePreference("download.prompt_for_download", false);
             chromeOptions.AddUserProfilePreference("disable-popup-blocking", "true");
 
             chromeOptions.AddArguments("--disable-extensions");
