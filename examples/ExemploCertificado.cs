@@ -3,7 +3,7 @@ using NFe.Certificado35;
 
 namespace Exemplos
 {
-    /// <summary>002: certificado (abre a janela de seleção; Enter escolhe, Esc cancela)</summary>
+    /// <summary>NFeCertificado35: certificado (abre a janela de seleção; Enter escolhe, Esc cancela)</summary>
     public static class ExemploCertificado
     {
         public static int Executar(string[] a)

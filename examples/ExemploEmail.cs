@@ -3,7 +3,7 @@ using EmailDll.controller;
 
 namespace Exemplos
 {
-    /// <summary>008: email [arquivo de parâmetros] (padrão examples/dados/email-parametros.xml)</summary>
+    /// <summary>EmailDll: email [arquivo de parâmetros] (padrão examples/dados/email-parametros.xml)</summary>
     public static class ExemploEmail
     {
         public static int Executar(string[] a)

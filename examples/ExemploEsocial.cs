@@ -7,7 +7,7 @@ using Peltedor;
 namespace Exemplos
 {
     /// <summary>
-    /// 001: esocial &lt;método do Dll_esocial&gt; [argumentos]
+    /// Peltedor: esocial &lt;método do Dll_esocial&gt; [argumentos]
     /// Faz o que o sistema hospedeiro faz: chama o método de nome dado com os argumentos (os opcionais
     /// que faltam ficam no padrão; nambiente é número), tendo antes criado em ccaminho as pastas
     /// esocial\envio, retorno e temporario que o código espera, e mostra o que o método devolve.

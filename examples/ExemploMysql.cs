@@ -12,7 +12,7 @@ namespace Exemplos
         public string Email { get; set; }
     }
 
-    /// <summary>006+009: mysql &lt;usuario&gt; &lt;senha&gt; &lt;banco&gt; &lt;host&gt; [porta]</summary>
+    /// <summary>Ferramentas.Database e ConexaoMysql: mysql &lt;usuario&gt; &lt;senha&gt; &lt;banco&gt; &lt;host&gt; [porta]</summary>
     public static class ExemploMysql
     {
         public static int Executar(string[] a)

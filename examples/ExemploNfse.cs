@@ -6,7 +6,7 @@ using RenroVio;
 namespace Exemplos
 {
     /// <summary>
-    /// 005: nfse &lt;curitiba|londrina|maringa&gt; &lt;gerar|consultar|cancelar&gt; &lt;arquivo.xml&gt; &lt;pasta&gt; [usuario senha]
+    /// RenroVio: nfse &lt;curitiba|londrina|maringa&gt; &lt;gerar|consultar|cancelar&gt; &lt;arquivo.xml&gt; &lt;pasta&gt; [usuario senha]
     /// Faz o que o sistema hospedeiro faz: prepara a pasta de trabalho (retorno, temporario,
     /// Nfse-Configura.xml com o proxy, certificado.ini), põe nela o XML de entrada e chama o
     /// ISeltara da cidade em homologação (nambiente 2); mostra o -ret.xml.

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Substituto (stubs/): a máquina Windows da 007 (WindowsFormsApp2). Prepara uma pasta de trabalho onde,
+# Substituto (stubs/): a máquina Windows do WindowsFormsApp2. Prepara uma pasta de trabalho onde,
 # rodando nela com MONO_IOMAP=all, os caminhos que o código usa chegam ao chromedriver e ao Chromium do
 # Debian, sem mudar o código. O Mono troca "\" por "/" e deixa o "C:", então C:\VELTAREX\... é a pasta
 # "C:/VELTAREX/..." dentro desta; já o Process.Start do Mono (na pasta atual) e o chromedriver (no PATH)

@@ -1,5 +1,5 @@
-// Substituto (stubs/) do CefSharp / CefSharp.WinForms, o Chromium embutido que a 004 usa e que
-// não se tem aqui. Só os membros que a 004 chama; não desenha página nem roda script: Load dispara
+// Substituto (stubs/) do CefSharp / CefSharp.WinForms, o Chromium embutido que o IntegradorPGDAS18 usa e que
+// não se tem aqui. Só os membros que o IntegradorPGDAS18 chama; não desenha página nem roda script: Load dispara
 // LoadCompleted para o endereço e o controle mostra (no seu Text) o endereço, os cookies que o CEF
 // tem para ele e os scripts que lhe mandaram executar.
 using System;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Testes.NFeCertificado35
 {
-    // Aqui dentro, e não no topo: Testes.Certificado (os testes do 003) esconderia o nome.
+    // Aqui dentro, e não no topo: Testes.Certificado (os testes do certificado) esconderia o nome.
     using Certificado = Seltara_certificado.Certificado;
 
     [Collection("Seletor de certificado")]

@@ -54,7 +54,7 @@ namespace Testes.Peltedor
             string retorno = Hospedeiro("EnvLotereinf", "2", Fechamento("invalido", "janeiro/2024"), ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtFechaEvPer", Pfx, "seltara");
             Assert.Equal(Devolvido(ccaminho, "retorno", "invalido-ret.xml"), retorno);
             Assert.Contains("perApur", File.ReadAllText(retorno));
-            // O R-2055 tem o seu schema (que não vem com o 001), não o dos totalizadores.
+            // O R-2055 tem o seu schema (que não vem com o Peltedor), não o dos totalizadores.
             string r2055 = Gravar(ccaminho, "r2055", "<Reinf xmlns=\"http://www.reinf.esocial.gov.br/schemas/evtAqProd/v1_05_01\"><evtAqProd id=\"" + NovoId(nrInsc) + "\"/></Reinf>");
             retorno = Hospedeiro("EnvLotereinf", "2", r2055, ccaminho, Cnpj, "1", "1", nrInsc, "1", Cnpj, "evtAqProd", Pfx, "seltara");
             Assert.Contains("evtAquisicaoProdRural-v1_05_01.xsd", File.ReadAllText(retorno));

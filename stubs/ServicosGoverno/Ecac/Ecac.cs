@@ -1,4 +1,4 @@
-// Substituto (stubs/): as páginas do e-CAC (cav.receita.fazenda.gov.br) que a 007 percorre. O acesso
+// Substituto (stubs/): as páginas do e-CAC (cav.receita.fazenda.gov.br) que o WindowsFormsApp2 percorre. O acesso
 // (gov.br por certificado e o formulário NI / código de acesso / senha) só deixa entrar: abre uma
 // sessão num cookie para o CNPJ informado, o do certificado do cliente ou, sem certificado, o primeiro
 // de darfs.txt. O resto trabalha sobre darfs.txt: o perfil com o nome da empresa, a consulta de

@@ -1,5 +1,5 @@
-// Substituto (stubs/): as páginas do PGDAS-D 2018 (Simples Nacional, www8.receita.fazenda.gov.br) que a
-// 004 usa: o acesso por CNPJ, CPF e código de acesso (conferido com contribuintes.txt), a sessão num
+// Substituto (stubs/): as páginas do PGDAS-D 2018 (Simples Nacional, www8.receita.fazenda.gov.br) que o
+// IntegradorPGDAS18 usa: o acesso por CNPJ, CPF e código de acesso (conferido com contribuintes.txt), a sessão num
 // cookie, o período e as receitas guardados na sessão, o cálculo pela tabela de aliquotas.txt e o DAS
 // (um PDF) gerado, guardado e servido para download.
 using System;
