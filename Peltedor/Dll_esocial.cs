@@ -686,13 +686,13 @@ namespace Peltedor
             // REINF events carry a lowercase "id" attribute, whereas eSocial events use "Id".
             string vIDArq = conteudoXML.GetElementsByTagName(tag_assina).Item(0).Attributes["id"].Value;
             string vStrXmlRetorno = string.Empty;
-            int vversaoreinf1_05 = 0;
+            int vversaoreinf2_01 = 0;
             // The presence of "v2_01_0" anywhere in the document selects the asynchronous REST
             // flow and its envelope. IndexOf > 0 ignores a match at position 0, which cannot occur
             // after a declaration or root tag.
             if (conteudoXML.OuterXml.ToString().IndexOf("v2_01_0") > 0)
             {
-                vversaoreinf1_05 = 1;
+                vversaoreinf2_01 = 1;
             }
 
             Certificado2 oCert2 = new Certificado2();
@@ -748,7 +748,7 @@ namespace Peltedor
                 {
                     StringBuilder sXML = new StringBuilder();
                     sXML.Append(@"<?xml version=""1.0"" encoding=""utf-8""?>");
-                    if (vversaoreinf1_05 == 1)
+                    if (vversaoreinf2_01 == 1)
                     {
                         sXML.Append(@"<Reinf xmlns=""http://www.reinf.esocial.gov.br/schemas/envioLoteEventosAssincrono/v1_00_00"">");
                     }
@@ -763,7 +763,7 @@ namespace Peltedor
                             sXML.Append(@"<Reinf xmlns=""http://www.reinf.esocial.gov.br/schemas/envioLoteEventos/v1_05_01"">");
                         }
                     }
-                    if (vversaoreinf1_05 == 1)
+                    if (vversaoreinf2_01 == 1)
                     {
                         sXML.AppendFormat(@"<envioLoteEventos>");
                         sXML.AppendFormat(@"<ideContribuinte>");
@@ -778,13 +778,13 @@ namespace Peltedor
                         sXML.AppendFormat(@"<loteEventos>");
                     // The asynchronous schema expects the attribute "Id", while the older schema
                     // expects "id".
-                    if (vversaoreinf1_05 == 1)
+                    if (vversaoreinf2_01 == 1)
                         sXML.AppendFormat(@"<evento Id=""{0}"">", vIDArq);
                     else
                         sXML.AppendFormat(@"<evento id=""{0}"">", vIDArq);
                     sXML.Append(oAssinatura.XMLStringAssinado.Replace(@"<?xml version=""1.0"" encoding=""UTF-8""?>", ""));
                     sXML.Append(@"</evento>");
-                    if (vversaoreinf1_05 == 1)
+                    if (vversaoreinf2_01 == 1)
                     {
                         sXML.AppendFormat(@"</eventos>");
                         sXML.AppendFormat(@"</envioLoteEventos>");
@@ -802,7 +802,7 @@ namespace Peltedor
                         XmlDocument conteudoEnv = new XmlDocument();
                         conteudoEnv.Load(carqxml);
                         XmlNode wsElem = conteudoEnv.DocumentElement;
-                        if (vversaoreinf1_05 == 1)
+                        if (vversaoreinf2_01 == 1)
                         {
                             // Production is used only when nambiente is 1. The asynchronous flow
                             // posts through PostRequest using the certificate directly, not
@@ -885,13 +885,13 @@ namespace Peltedor
             StreamWriter SW_2;
             XmlNode wsResult;
             string vNomeArq = Funcoes.ExtrairNomeArq(carqxml, ".xml");
-            int vversaoreinf1_05 = 0;
+            int vversaoreinf2_01 = 0;
             // A document containing "Assincrono" past position 0 is treated as an asynchronous
             // query, answered by the REST endpoint with the protocol number. Any other document
             // goes to the SOAP consultation service.
             if (conteudoXML.OuterXml.ToString().IndexOf("Assincrono") > 0)
             {
-                vversaoreinf1_05 = 1;
+                vversaoreinf2_01 = 1;
             }
             Certificado2 oCert2 = new Certificado2();
             System.Security.Cryptography.X509Certificates.X509Certificate2 oCertificado = new System.Security.Cryptography.X509Certificates.X509Certificate2();
@@ -910,7 +910,7 @@ namespace Peltedor
 
             oCertificado = oCert.CarregaCertificado(ccaminho, ccnpj, ccamcert, csenhacert);
 
-            if (vversaoreinf1_05 == 1)
+            if (vversaoreinf2_01 == 1)
             {
                 // The protocol number is the text of the first child of ConsultaLoteAssincrono.
                 // This branch has no try/catch and does not use the configured proxy, so network
