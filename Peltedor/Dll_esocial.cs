@@ -366,7 +366,7 @@ namespace Peltedor
         public string ConsultarLote(int nambiente, string carqxml, string ccaminho, string ccnpj, string ccamcert = "", string csenhacert = "")
         {
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-            ServicoConsultarLoteEventos oServicoEnviarLoteEventos = new ServicoConsultarLoteEventos();
+            ServicoConsultarLoteEventos oServicoConsultarLoteEventos = new ServicoConsultarLoteEventos();
 
             //Definir o end. do serv. diferente para o PPRD
             if (File.Exists(ccaminho + @"\" + "e-social-Configura.xml"))
@@ -399,15 +399,15 @@ namespace Peltedor
 
                 if (Proxy)
                 {
-                    oServicoEnviarLoteEventos.Proxy = Funcoes.Proxy.DefinirProxy(ProxyServidor, ProxyUsuario, ProxySenha, ProxyPorta);
+                    oServicoConsultarLoteEventos.Proxy = Funcoes.Proxy.DefinirProxy(ProxyServidor, ProxyUsuario, ProxySenha, ProxyPorta);
                 }
 
             }
 
             if (nambiente == 1)
-                oServicoEnviarLoteEventos.Url = "https://webservices.consulta.esocial.gov.br/servicos/empregador/consultarloteeventos/WsConsultarLoteEventos.svc";
+                oServicoConsultarLoteEventos.Url = "https://webservices.consulta.esocial.gov.br/servicos/empregador/consultarloteeventos/WsConsultarLoteEventos.svc";
             else
-                oServicoEnviarLoteEventos.Url = "https://webservices.producaorestrita.esocial.gov.br/servicos/empregador/consultarloteeventos/WsConsultarLoteEventos.svc";
+                oServicoConsultarLoteEventos.Url = "https://webservices.producaorestrita.esocial.gov.br/servicos/empregador/consultarloteeventos/WsConsultarLoteEventos.svc";
 
             XmlDocument conteudoXML = new XmlDocument();
             conteudoXML.Load(carqxml);
@@ -430,11 +430,11 @@ namespace Peltedor
                 }
             }
             oCertificado = oCert.CarregaCertificado(ccaminho, ccnpj, ccamcert, csenhacert);
-            oServicoEnviarLoteEventos.ClientCertificates.Add(oCertificado);
+            oServicoConsultarLoteEventos.ClientCertificates.Add(oCertificado);
 
             try
             {
-                XmlElement wsResult = oServicoEnviarLoteEventos.ConsultarLoteEventos(CabecalhoSOAP);
+                XmlElement wsResult = oServicoConsultarLoteEventos.ConsultarLoteEventos(CabecalhoSOAP);
                 StreamWriter SW_2;
                 SW_2 = File.CreateText(ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml");
                 SW_2.Write(wsResult.OuterXml);
@@ -473,14 +473,14 @@ namespace Peltedor
                 vStrXmlRetorno = ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml";
             }
 
-            oServicoEnviarLoteEventos.Dispose();
+            oServicoConsultarLoteEventos.Dispose();
             return vStrXmlRetorno;
         }
 
         public string DownloadEventoesocial(int nambiente, string carqxml, string ccaminho, string ccnpj, string tag_assina, string ccamcert = "", string csenhacert = "")
         {
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-            WsSolicitarDownloadEventos oServicoEnviarLoteEventos = new WsSolicitarDownloadEventos();
+            WsSolicitarDownloadEventos oWsSolicitarDownloadEventos = new WsSolicitarDownloadEventos();
 
             ValidarXML.SchemaXML.CriarListaIDXML();
             //Definir o end. do serv. diferente para o PPRD
@@ -514,15 +514,15 @@ namespace Peltedor
 
                 if (Proxy)
                 {
-                    oServicoEnviarLoteEventos.Proxy = Funcoes.Proxy.DefinirProxy(ProxyServidor, ProxyUsuario, ProxySenha, ProxyPorta);
+                    oWsSolicitarDownloadEventos.Proxy = Funcoes.Proxy.DefinirProxy(ProxyServidor, ProxyUsuario, ProxySenha, ProxyPorta);
                 }
 
             }
 
             if (nambiente == 1)
-                oServicoEnviarLoteEventos.Url = "https://webservices.download.esocial.gov.br/servicos/empregador/dwlcirurgico/WsSolicitarDownloadEventos.svc";
+                oWsSolicitarDownloadEventos.Url = "https://webservices.download.esocial.gov.br/servicos/empregador/dwlcirurgico/WsSolicitarDownloadEventos.svc";
             else
-                oServicoEnviarLoteEventos.Url = "https://webservices.producaorestrita.esocial.gov.br/servicos/empregador/dwlcirurgico/WsSolicitarDownloadEventos.svc";
+                oWsSolicitarDownloadEventos.Url = "https://webservices.producaorestrita.esocial.gov.br/servicos/empregador/dwlcirurgico/WsSolicitarDownloadEventos.svc";
 
             XmlDocument conteudoXML = new XmlDocument();
             conteudoXML.Load(carqxml);
@@ -545,7 +545,7 @@ namespace Peltedor
                 }
             }
             oCertificado = oCert.CarregaCertificado(ccaminho, ccnpj, ccamcert, csenhacert);
-            oServicoEnviarLoteEventos.ClientCertificates.Add(oCertificado);
+            oWsSolicitarDownloadEventos.ClientCertificates.Add(oCertificado);
             AssinaturaDigital oAssinatura = new AssinaturaDigital();
             int retAss = 0;
             retAss = oAssinatura.Assinar(CabecalhoSOAP, "eSocial", tag_assina, oCertificado, false);
@@ -595,9 +595,9 @@ namespace Peltedor
                         if (wsElem.GetElementsByTagName("SolicDownloadEventosPorNrRecibo")[0] != null) elemento = "SolicDownloadEventosPorNrRecibo";
                         XmlElement wsResult;
                         if (elemento == "SolicDownloadEventosPorNrRecibo")
-                            wsResult = oServicoEnviarLoteEventos.SolicitarDownloadEventosPorNrRecibo(wsElem);
+                            wsResult = oWsSolicitarDownloadEventos.SolicitarDownloadEventosPorNrRecibo(wsElem);
                         else
-                            wsResult = oServicoEnviarLoteEventos.SolicitarDownloadEventosPorId(wsElem);
+                            wsResult = oWsSolicitarDownloadEventos.SolicitarDownloadEventosPorId(wsElem);
 
                         SW_2 = File.CreateText(ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-envLote-ret.xml");
                         SW_2.Write(wsResult.OuterXml);
@@ -627,7 +627,7 @@ namespace Peltedor
 
             }
 
-            oServicoEnviarLoteEventos.Dispose();
+            oWsSolicitarDownloadEventos.Dispose();
             return vStrXmlRetorno;
         }
 
@@ -943,7 +943,7 @@ namespace Peltedor
             }
             else
             {
-                ConsultasReinf oServicoEnviarLoteEventos = new ConsultasReinf();
+                ConsultasReinf oConsultasReinf = new ConsultasReinf();
                 if (File.Exists(ccaminho + @"\" + "e-social-Configura.xml"))
                 {
                     string ProxyServidor = "",
@@ -974,17 +974,17 @@ namespace Peltedor
 
                     if (Proxy)
                     {
-                        oServicoEnviarLoteEventos.Proxy = Funcoes.Proxy.DefinirProxy(ProxyServidor, ProxyUsuario, ProxySenha, ProxyPorta);
+                        oConsultasReinf.Proxy = Funcoes.Proxy.DefinirProxy(ProxyServidor, ProxyUsuario, ProxySenha, ProxyPorta);
                     }
 
                 }
 
                 if (nambiente == 1)
-                    oServicoEnviarLoteEventos.Url = "https://reinf.receita.fazenda.gov.br/WsREINFConsultas/ConsultasReinf.svc";
+                    oConsultasReinf.Url = "https://reinf.receita.fazenda.gov.br/WsREINFConsultas/ConsultasReinf.svc";
                 else
-                    oServicoEnviarLoteEventos.Url = "https://preprodefdreinf.receita.fazenda.gov.br/WsREINFConsultas/ConsultasReinf.svc";
+                    oConsultasReinf.Url = "https://preprodefdreinf.receita.fazenda.gov.br/WsREINFConsultas/ConsultasReinf.svc";
 
-                oServicoEnviarLoteEventos.ClientCertificates.Add(oCertificado);
+                oConsultasReinf.ClientCertificates.Add(oCertificado);
 
                 try
                 {
@@ -1006,7 +1006,7 @@ namespace Peltedor
 
                     // The registration number sent is the first eight characters of ccnpj, with
                     // registration type fixed at 1.
-                    wsResult = oServicoEnviarLoteEventos.ConsultaResultadoFechamento2099(1, ccnpj.Substring(0, 8), NProtocolo);
+                    wsResult = oConsultasReinf.ConsultaResultadoFechamento2099(1, ccnpj.Substring(0, 8), NProtocolo);
                     SW_2 = File.CreateText(ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml");
                     SW_2.Write(wsResult.OuterXml);
                     SW_2.Close();
@@ -1045,7 +1045,7 @@ namespace Peltedor
                     SW_2.Close();
                     vStrXmlRetorno = ccaminho + @"\" + "esocial" + @"\retorno\" + vNomeArq + "-ret.xml";
                 }
-                oServicoEnviarLoteEventos.Dispose();
+                oConsultasReinf.Dispose();
             }
             return vStrXmlRetorno;
         }
