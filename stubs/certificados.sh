@@ -19,8 +19,18 @@ if [ ! -f ca.crt ]; then
   rm -f servidor.pfx ecnpj.pfx vencido.pfx
 fi
 
+# Uma chave RSA que o Mono lê com o certificado: ele perde a chave privada quando um dos seus números
+# tem um zero à esquerda (mais curto que o normal), o que sai em umas poucas de cada cem chaves.
+chave() { # arquivo
+  until openssl genrsa -out "$1" 2048 2>/dev/null && openssl rsa -in "$1" -text -noout | python3 -c '
+import re, sys
+t = {n: len(bytes.fromhex(re.sub(r"[\s:]", "", h)).lstrip(b"\0")) for n, h in re.findall(r"^(\w+):\s*\n((?:\s+[0-9a-f:]+\n)+)", sys.stdin.read(), re.M)}
+sys.exit(t["privateExponent"] != t["modulus"] or any(t[c] != t["modulus"] // 2 for c in ("prime1", "prime2", "exponent1", "exponent2", "coefficient")))'; do :; done
+}
+
 emitir() { # nome, assunto, extensões
-  openssl req -newkey rsa:2048 -nodes -keyout "$1.key" -out "$1.csr" -subj "$2" 2>/dev/null
+  chave "$1.key"
+  openssl req -new -key "$1.key" -out "$1.csr" -subj "$2" 2>/dev/null
   printf '%b' "$3" > "$1.ext"
   openssl x509 -req -in "$1.csr" -CA ca.crt -CAkey ca.key -CAcreateserial -sha256 -days 825 \
     -extfile "$1.ext" -out "$1.crt" 2>/dev/null
@@ -39,7 +49,8 @@ if [ ! -f ecnpj.pfx ]; then
 fi
 # Um e-CNPJ vencido em 2021 (fora do repositório MY: o teste que precisa dele o põe e tira).
 if [ ! -f vencido.pfx ]; then
-  openssl req -newkey rsa:2048 -nodes -keyout vencido.key -out vencido.csr -subj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA VENCIDA LTDA:44555666000172" 2>/dev/null
+  chave vencido.key
+  openssl req -new -key vencido.key -out vencido.csr -subj "/C=BR/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA VENCIDA LTDA:44555666000172" 2>/dev/null
   printf '[ca]\ndefault_ca=ac\n[ac]\ndatabase=vencido.idx\nnew_certs_dir=vencido.d\ndefault_md=sha256\npolicy=p\nrand_serial=yes\n[p]\ncommonName=supplied\n[ext]\nbasicConstraints=CA:FALSE\nkeyUsage=digitalSignature,nonRepudiation,keyEncipherment\n' > vencido.cnf
   : > vencido.idx; mkdir -p vencido.d
   openssl ca -batch -config vencido.cnf -extensions ext -cert ca.crt -keyfile ca.key -in vencido.csr -out vencido.crt \
